@@ -2,10 +2,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using DBInfo = Bralerio.Shared.VMGold.DBInfo;
 using DBSettings = Bralerio.Shared.VMGold.DBSettings;
-using CommonLibrary = Bralerio.Shared.VMGold.Common.CommonLibrary;
-using Bralerio.Shared.Report.FSLib;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
@@ -33,11 +30,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataSet ProcessReportDataEx(ProcessParameters processParameters, string methodName)
         {
-            ComprehensivePortfolioChart comprehensivePortfolioChart = null;
+            ConsolidatedInvestChartSqlServerDal comprehensivePortfolioChart = null;
 
             try
             {
-                comprehensivePortfolioChart = new ComprehensivePortfolioChart(dataLibrary);
+                comprehensivePortfolioChart = new ConsolidatedInvestChartSqlServerDal(dataLibrary);
                 return comprehensivePortfolioChart.ProcessReportDataEx(processParameters, methodName);
             }
             catch
@@ -52,11 +49,11 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
         public DataSet ProcessReportData(ProcessParameters processParameters)
         {
-            ComprehensivePortfolioChart comprehensivePortfolioChart = null;
+            ConsolidatedInvestChartSqlServerDal comprehensivePortfolioChart = null;
 
             try
             {
-                comprehensivePortfolioChart = new ComprehensivePortfolioChart(dataLibrary);
+                comprehensivePortfolioChart = new ConsolidatedInvestChartSqlServerDal(dataLibrary);
                 return comprehensivePortfolioChart.ProcessReportData(processParameters);
             }
             catch

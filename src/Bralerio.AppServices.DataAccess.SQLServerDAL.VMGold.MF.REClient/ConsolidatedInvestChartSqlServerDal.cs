@@ -4,10 +4,7 @@ using System.Data.SqlClient;
 using Bralerio.AppServices.Exception;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using DBInfo = Bralerio.Shared.VMGold.DBInfo;
 using DBSettings = Bralerio.Shared.VMGold.DBSettings;
-using CommonLibrary = Bralerio.Shared.VMGold.Common.CommonLibrary;
-using Validation = Bralerio.Shared.VMGold.Common.Validation;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

@@ -2,9 +2,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using DBInfo = Bralerio.Shared.VMGold.DBInfo;
 using DBSettings = Bralerio.Shared.VMGold.DBSettings;
-using CommonLibrary = Bralerio.Shared.VMGold.Common.CommonLibrary;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF

@@ -4,12 +4,6 @@ using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.VMGold.Report.Common;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
-using Bralerio.Shared.Report.CommonLibrary;
-using Bralerio.Shared.Report.CommonLibrary.ReportData;
-using Bralerio.Shared.CommonLibrary;
-using Bralerio.Shared.VMGold.Common;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

@@ -3,14 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Collections.Generic;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
-using Bralerio.Shared.Report.CommonLibrary;
-using Bralerio.Shared.Report.CommonLibrary.ReportData;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.DataAccess;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.VMGold.Common;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

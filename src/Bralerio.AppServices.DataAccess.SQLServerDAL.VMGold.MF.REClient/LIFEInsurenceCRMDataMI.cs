@@ -1,14 +1,9 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
-using Bralerio.Shared.Report.CommonLibrary;
-using Bralerio.Shared.Report.CommonLibrary.ReportData;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.DataAccess;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.VMGold.Common;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

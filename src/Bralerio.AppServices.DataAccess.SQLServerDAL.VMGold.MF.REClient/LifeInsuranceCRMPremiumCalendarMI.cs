@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF.CommonLib;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;

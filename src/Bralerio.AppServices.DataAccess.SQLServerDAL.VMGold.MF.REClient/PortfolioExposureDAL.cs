@@ -31,10 +31,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
         /// <returns>Instance of the Dataset class containing the report data.</returns>
         public DataSet ProcessReportDataEx(ProcessParameters processParameters, string methodName)
         {
-            PortfolioExposureDAL portfolioExposureDAL = null;
+            PortfolioSummary portfolioExposureDAL = null;
             try
             {
-                portfolioExposureDAL = new PortfolioExposureDAL(dataLibrary);
+                portfolioExposureDAL = new PortfolioSummary(dataLibrary);
                 return portfolioExposureDAL.ProcessReportDataEx(processParameters, methodName);
             }
             catch
@@ -56,10 +56,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
          public DataSet ProcessReportData(ProcessParameters processParameters)
         {
-            PortfolioExposureDAL portfolioExposureDAL = null;
+            PortfolioSummary portfolioExposureDAL = null;
             try
             {
-                portfolioExposureDAL = new PortfolioExposureDAL(dataLibrary);
+                portfolioExposureDAL = new PortfolioSummary(dataLibrary);
                 return portfolioExposureDAL.ProcessReportData(processParameters);
             }
             catch

@@ -59,8 +59,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             CommonLib commonLibrary = null;
             System.Data.IDbConnection dbConnection = null;
             DataTable dataTable = null;
-            DataMember dataMember = null;
-            DataMembers dataMembers = null;
             DataSet dataSet = null;
             int decimalRound = 0;
             string analysisTab = null;

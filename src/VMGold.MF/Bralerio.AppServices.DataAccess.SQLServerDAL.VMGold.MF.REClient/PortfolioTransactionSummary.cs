@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using Bralerio.AppServices.Exception;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 using Bralerio.Shared.VMGold;
 

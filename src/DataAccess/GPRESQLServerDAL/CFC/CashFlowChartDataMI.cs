@@ -8,8 +8,6 @@ using Bralerio.AppServices.Exception;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.Report.CommonLibrary;
-using Bralerio.Shared.CommonLibrary;
 #endregion
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF

@@ -6,7 +6,6 @@ using Bralerio.AppServices.Exception;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.Report.CommonLibrary;
 #endregion
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF

@@ -2,10 +2,8 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.Shared.Report;
 using Bralerio.Shared.VMGold;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.CommonLibrary;
 using Bralerio.Shared.DataAccess;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI

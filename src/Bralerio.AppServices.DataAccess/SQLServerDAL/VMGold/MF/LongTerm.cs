@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using Bralerio.Shared.Report;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold;
-using Bralerio.Shared.CommonLibrary;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {

@@ -3,10 +3,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.VMGold;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.CommonLibrary;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {
@@ -94,7 +92,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 				
 				return ds;
 			}
-			catch (Exception ex)
+			catch (System.Exception ex)
 			{
 				throw ex;
 			}

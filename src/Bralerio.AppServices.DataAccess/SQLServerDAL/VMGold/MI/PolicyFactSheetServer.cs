@@ -3,9 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
-using Bralerio.Shared.CommonLibrary;
 using Bralerio.Shared.VMGold;
-using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.CommonLibrary;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
 {

@@ -9,7 +9,6 @@ using Bralerio.Shared.VMGold;
 using Bralerio.Shared.Report;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
-using Bralerio.Shared.VMGold.Common;
 
 #endregion
 

@@ -227,7 +227,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                         tempFolioTableData = dataLibrary.GetDataTable(conn, childerenDataCategory, "folioTableData");
                         tempFolioTableData.TableName = "folioTableData";
 
-                        folioIDs = commonForAvgCost.CreateTempTable(conn, "TempFolio", tempFolioTableData, "FoliID");
+                        folioIDs = commonForAvgCost.CreateTempTable(conn, "TempFolio", tempFolioTableData.DefaultView, "FoliID");
                     }
 
                     else folioIDs = commonForAvgCost.CreateTempTable(conn, "TempFolio", tempFolioViewData, "FoliID");

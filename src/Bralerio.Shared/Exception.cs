@@ -1,0 +1,16 @@
+namespace Bralerio.AppServices.Exception
+{
+    /// <summary>
+    /// The error the application services raise.
+    /// </summary>
+    public class Exception : System.Exception
+    {
+        public Exception(string message) : base(message)
+        {
+        }
+
+        public Exception(string message, System.Exception innerException) : base(message, innerException)
+        {
+        }
+    }
+}
