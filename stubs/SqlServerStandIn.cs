@@ -16,6 +16,7 @@ using System.Data.Common;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -416,7 +417,20 @@ namespace SqlServerStandIn
 
         public override int Count { get { return items.Count; } }
         public override object SyncRoot { get { return items; } }
-        public override int Add(object value) { items.Add((DbParameter)value); return items.Count - 1; }
+        // as with SqlClient, a parameter belongs to one command's collection at a time
+        private static readonly ConditionalWeakTable<object, StandInParameterCollection> owners =
+            new ConditionalWeakTable<object, StandInParameterCollection>();
+
+        public override int Add(object value)
+        {
+            StandInParameterCollection owner;
+            if (owners.TryGetValue(value, out owner) && owner != this && owner.items.Contains((DbParameter)value))
+                throw new ArgumentException("The parameter is already contained by another parameter collection.");
+            owners.Remove(value);
+            owners.Add(value, this);
+            items.Add((DbParameter)value);
+            return items.Count - 1;
+        }
         public override void AddRange(Array values) { foreach (object value in values) Add(value); }
         public override void Clear() { items.Clear(); }
         public override bool Contains(object value) { return items.Contains((DbParameter)value); }
