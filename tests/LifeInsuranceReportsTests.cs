@@ -137,6 +137,66 @@ namespace VMGold.Tests
             Assert.EndsWith("'31-Mar-2025'," + statuses, Texts(dataLib, "spLifeInsuranceCRMPremiumCalenderData").Single());
         }
 
+        private static DataLib SeedCashFlow()
+        {
+            DataLib dataLib = StandIn.NewDataLib();
+            StandIn.Seed("spLifeInsuranceCRMCashFlowData", "Heading", "Cash flow of Sharma Family");
+            StandIn.Seed("spLifeInsuranceCRMCashFlowData.2", "PolicyNo,Year,Amount", "P-1", 2025, 50000m);
+            StandIn.Seed("spRECRMLifeInsurencePortFolioData", "PolicyNo", "P-1");
+            return dataLib;
+        }
+
+        [Fact]
+        public void CrmCashFlowChartReturnsDetailsAndPortfolio()
+        {
+            DataLib dataLib = SeedCashFlow();
+
+            DataSet data = new LifeInsuranceCashFlowChartMI(dataLib).ProcessReportData(StandIn.Params(
+                "GroupID", 4, "MembID", 9, "FilterBy", "All", "RecordOnly", false,
+                "StartDate", new DateTime(2024, 4, 1), "EndDate", new DateTime(2034, 3, 31)));
+
+            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData" }, Names(data));
+            Assert.Equal(50000m, data.Tables["CashFlowDetailsData"].Rows[0]["Amount"]);
+            Assert.Equal("P-1", data.Tables["OutputData"].Rows[0]["PolicyNo"]);
+            Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMCashFlowData 4,9,'All','5,7,6,8','01/Apr/2024','31/Mar/2034'" },
+                Texts(dataLib, "spLifeInsuranceCRMCashFlowData"));
+            Assert.Equal(new[] { "EXECUTE VMGold.dbo.spRECRMLifeInsurencePortFolioData 4,9,'All'" }, Texts(dataLib, "spRECRMLifeInsurencePortFolioData"));
+            Assert.Empty(Texts(dataLib, "Summary"));
+        }
+
+        // Summary: Band1..Band6 summed per group; chart: each group gets a zero row for each of its own missing bands 1-5.
+        [Fact]
+        public void CrmCashFlowSummarySumsBandsPerGroupAndFillsEachGroupsMissingBands()
+        {
+            DataLib dataLib = SeedCashFlow();
+            StandIn.Seed("spLifeInsuranceCRMGetCashFlowSummary", "GrouID,Band1,Band2,Band3,Band4,Band5,Band6",
+                1, 100m, 200m, 0m, 0m, 0m, 10m,
+                1, 50m, 0m, 30m, 0m, 5m, 1m,
+                2, 7m, 0m, 0m, 9m, 0m, 0m);
+            StandIn.Seed("spLifeInsuranceCRMGetSummaryChartData", "GrouID,BandNo,Band,Amount",
+                1, 1, "FY1", 300m, 1, 2, "FY2", 200m, 1, 3, "FY3", 30m,
+                2, 1, "FY1", 7m, 2, 4, "3 to 5 Years", 9m);
+
+            DataSet data = new LifeInsuranceCashFlowChartMI(dataLib).ProcessReportData(StandIn.Params(
+                "GroupID", 4, "MembID", 0, "FilterBy", "All", "RecordOnly", true,
+                "StartDate", "", "EndDate", "", "ShowCurrentFinYrSumOnly", true));
+
+            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData", "CashFlowSummary", "CFSummary" }, Names(data));
+            DataTable summary = data.Tables["CashFlowSummary"];
+            Assert.Equal(2, summary.Rows.Count);
+            Assert.Equal(new[] { 150m, 200m, 30m, 0m, 5m, 11m }, Enumerable.Range(1, 6).Select(b => summary.Rows[0]["Band" + b]).Cast<decimal>().ToArray());
+            Assert.Equal(new[] { 7m, 0m, 0m, 9m, 0m, 0m }, Enumerable.Range(1, 6).Select(b => summary.Rows[1]["Band" + b]).Cast<decimal>().ToArray());
+
+            DataRow[] fillers = data.Tables["CFSummary"].Select("Amount = 0", "GrouID, BandNo");
+            Assert.Equal(new[] { "1:4", "1:5", "2:2", "2:3", "2:5" }, fillers.Select(r => r["GrouID"] + ":" + r["BandNo"]).ToArray());
+            Assert.StartsWith("FY2 ", fillers[2]["Band"].ToString());
+            Assert.StartsWith("5 to 10 Years ", fillers[4]["Band"].ToString());
+            Assert.Equal(10, data.Tables["CFSummary"].Rows.Count);
+            Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMCashFlowData 4,0,'All','5,6,7','',''" }, Texts(dataLib, "spLifeInsuranceCRMCashFlowData"));
+            Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMGetCashFlowSummary 4,0,'All','5,6,7'" }, Texts(dataLib, "spLifeInsuranceCRMGetCashFlowSummary"));
+            Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMGetSummaryChartData 4,0,'All','5,6,7'" }, Texts(dataLib, "spLifeInsuranceCRMGetSummaryChartData"));
+        }
+
         private static void SeedProductSheet(bool userCashFlow)
         {
             foreach (string procedure in new[] { "spREProductFactSheet", "spREProductCompetition" })

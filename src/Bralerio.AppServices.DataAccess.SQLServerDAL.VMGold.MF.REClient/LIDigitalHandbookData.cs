@@ -168,9 +168,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             for (int bandIndex = 1; bandIndex < 6; bandIndex++)
                             {
                                 torecord = dtcashflowRecords.NewRow();
-                                System.Data.DataView dv = CFSummary.AsDataView();
+                                System.Data.DataView dv = new System.Data.DataView(CFSummary);
                                 dv.Sort = "GrouID";
-                                dv.RowFilter = "BandNo=" + bandIndex.ToString();
+                                dv.RowFilter = GrouidCol + "=" + eachcashflowRow[GrouidCol] + " AND BandNo=" + bandIndex.ToString();
 
                                 if (dv.Count == 0)
                                 {
