@@ -209,9 +209,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             for (int i = 1; i < 6; i++)
                             {
                                 drNew = ReturnTable.NewRow();
-                                DataView dvCFSummary = CFSummary.AsDataView();
+                                DataView dvCFSummary = new DataView(CFSummary);
                                 dvCFSummary.Sort = "GrouID";
-                                dvCFSummary.RowFilter = "BandNo=" + i.ToString();
+                                dvCFSummary.RowFilter = "GrouID=" + eachcashflowRow[GrouidCol] + " AND BandNo=" + i.ToString();
                                 if (dvCFSummary.Count == 0)
                                 {
                                     drNew[GrouidCol] = eachcashflowRow[GrouidCol].ToString();
