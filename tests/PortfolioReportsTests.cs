@@ -209,6 +209,21 @@ namespace VMGold.Tests
         }
 
         [Fact]
+        public void PortfolioTransactionSummaryBuildsNavTableFromGivenAppDatabase()
+        {
+            DataLib dataLib = StandIn.NewDataLib();
+            StandIn.Seed("spREPortfolioTransactionSummary", "FundName", "Alpha Equity");
+            ProcessParameters pp = TransactionParams("1", "AppDBName", "VMArchive", "TranDateUpTo", "31-Dec-2023",
+                "NavUpTo", true, "NavDateUpTo", "31-Dec-2023");
+
+            new PortfolioTransactionSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
+
+            Assert.Contains("FROM VMArchive.dbo.UMNAV A", NavInsert(dataLib, "TempNavUpToData"));
+            Assert.Contains(StandIn.Connection(dataLib).Commands, c => c.CommandText == "EXECUTE VMArchive.dbo.spDropTempTable '#TempNavUpToData'");
+            Assert.DoesNotContain(StandIn.Connection(dataLib).Commands, c => c.CommandText.Contains("VMGold."));
+        }
+
+        [Fact]
         public void PortfolioPresentationRunsOverItsTempTables()
         {
             DataLib dataLib = StandIn.NewDataLib();

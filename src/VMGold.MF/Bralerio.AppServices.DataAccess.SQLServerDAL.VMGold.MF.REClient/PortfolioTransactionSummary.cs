@@ -118,6 +118,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 else
                 {
                     appDBName = Convert.ToString(dbNameKey.Value);
+                    gDALCommon.AppDBName = appDBName;
                     commonLib = new CommonLib(appDBName, dataLibrary);
                     gConnection = dataLibrary.GetConnection();
                 }
