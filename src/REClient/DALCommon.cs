@@ -297,7 +297,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     "FROM " + this.appDBName + "." + DBSettings.DBObjectOwner + ".UMNAV " +
                     "		WHERE NAVDATE <= '" + navUpToDate + "' " +
                     "		GROUP BY FundId" +
-                    "		) AS B ON A.FUNDID = B.FundId AND A.NAVDATE <= B.NAVDATE" +
+                    "		) AS B ON A.FUNDID = B.FundId AND A.NAVDATE < B.NAVDATE" +
                     "		GROUP BY A.FundID" +
                     "	) AS AA ON A.FUNDID = AA.FundId AND A.NAVDATE= AA.NAVDATE) AS C ON A.FUNDID = C.FundId ";
 
@@ -461,7 +461,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     "FROM " + this.appDBName + "." + DBSettings.DBObjectOwner + "." + navTable +
                     "		WHERE " + navDate + " <= '" + navUpToDate + "' " +
                     "		GROUP BY FundId" +
-                    "		) AS B ON A.FUNDID = B.FundId AND A." + navDate + " <= B.NAVDATE" +
+                    "		) AS B ON A.FUNDID = B.FundId AND A." + navDate + " < B.NAVDATE" +
                     "		GROUP BY A.FundID" +
                     "	) AS AA ON A.FUNDID = AA.FundId AND A." + navDate + "= AA.NAVDATE) AS C ON A.FUNDID = C.FundId ";
 
