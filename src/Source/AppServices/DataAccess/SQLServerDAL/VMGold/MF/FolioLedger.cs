@@ -236,7 +236,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     if (tempFolioViewData != null && tempFolioViewData.Count != 0)
                     {
-                        folioIDs = commonForAvgCost.CreateTempTable(conn, "TempFolio", Result.AsDataView(), "FoliID");                        
+                        folioIDs = commonForAvgCost.CreateTempTable(conn, "TempFolio", Result.DefaultView, "FoliID");                        
                     }
                     else {
                         commonForAvgCost.DropTempTable(conn, "TempFolio");
