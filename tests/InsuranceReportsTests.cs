@@ -17,16 +17,6 @@ namespace VMGold.Tests
             return Assert.Single(StandIn.Calls(dataLib, "." + procedure + " ")).CommandText;
         }
 
-        private static string[] Names(DataSet data)
-        {
-            return data.Tables.Cast<DataTable>().Select(t => t.TableName).ToArray();
-        }
-
-        private static object[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
-        }
-
         /// <summary>The six selection views of the MI pages, none chosen, then the given values.</summary>
         private static ProcessParameters WithViews(params object[] nameValues)
         {
@@ -57,10 +47,10 @@ namespace VMGold.Tests
                 "TempPolicyTable", StandIn.Ids("LookupId", 11, 12), "TempGroupTable", StandIn.Ids("GrouID", 5), "TempCustomerTable", StandIn.Ids("LookUpId")));
 
             Assert.Equal(new[] { "PolicyData", "AllModesData", "CustOffiAddrTeleTable", "CustResiAddrTeleTable", "AddiInfoData", "RiderData", "CashFlowData",
-                "AnnuityData", "PremDepoData", "VMProMIFundMapp", "UlipTransData", "UniqueFundIDData", "REFundLedgerTable", "RENavHistData" }, Names(data));
-            Assert.Equal(procedures, Names(data).Where(n => n != "VMProMIFundMapp" && n != "UniqueFundIDData")
+                "AnnuityData", "PremDepoData", "VMProMIFundMapp", "UlipTransData", "UniqueFundIDData", "REFundLedgerTable", "RENavHistData" }, StandIn.Names(data));
+            Assert.Equal(procedures, StandIn.Names(data).Where(n => n != "VMProMIFundMapp" && n != "UniqueFundIDData")
                 .Select(n => (string)data.Tables[n].Rows[0]["Source"]).ToArray());
-            Assert.Equal(new object[] { "Growth", "Debt" }, Column(data.Tables["UniqueFundIDData"], "FundName"));
+            Assert.Equal(new object[] { "Growth", "Debt" }, StandIn.Column(data.Tables["UniqueFundIDData"], "FundName"));
             Assert.Equal(0, data.Tables["VMProMIFundMapp"].Rows.Count);
 
             const string selection = "'#TempAgencyTable','','','#TempGrouTable','','','#TempPolicyTable'";
@@ -86,8 +76,8 @@ namespace VMGold.Tests
                 StandIn.Params("GroupID", 5, "MembID", 9, "FilterBy", "O'Neil", "RecordOnly", recordOnly));
 
             Assert.Equal("REPolicyStatusDataSet", data.DataSetName);
-            Assert.Equal(new[] { "PolicyStatusData" }, Names(data));
-            Assert.Equal(new object[] { "In force", "Paid up" }, Column(data.Tables[0], "PoliStat"));
+            Assert.Equal(new[] { "PolicyStatusData" }, StandIn.Names(data));
+            Assert.Equal(new object[] { "In force", "Paid up" }, StandIn.Column(data.Tables[0], "PoliStat"));
             Assert.Equal("EXECUTE VMGold.dbo.spLifeInsuranceCRMCashFlowData 5,9,'O''Neil','" + statuses + "'",
                 Sent(dataLib, "spLifeInsuranceCRMCashFlowData"));
         }
@@ -103,8 +93,8 @@ namespace VMGold.Tests
                 "TempCustomerGroupTable", StandIn.Ids("GrouID", 5), "TempPolicyHolderTable", StandIn.Ids("LookUpId", 21, 22)));
 
             Assert.Equal("REpremCalenDataSet", data.DataSetName);
-            Assert.Equal(new[] { "PremCalenData" }, Names(data));
-            Assert.Equal(new object[] { 1200.5m, 800m }, Column(data.Tables[0], "Premium"));
+            Assert.Equal(new[] { "PremCalenData" }, StandIn.Names(data));
+            Assert.Equal(new object[] { 1200.5m, 800m }, StandIn.Column(data.Tables[0], "Premium"));
             Assert.Equal("EXECUTE VMGold.dbo.spREPremiumCalenderData '','#TempSaleChnlBranchTable','','#TempGrouTable','#TempCustomerTable','#TempInsurerTable','3,5,6,7,4',2024",
                 Sent(dataLib, "spREPremiumCalenderData"));
             Assert.Equal(new[] { 21, 22 }, StandIn.TempIds(dataLib, "TempCustomerTable"));
@@ -139,7 +129,7 @@ namespace VMGold.Tests
                 "TempAgencyTable", StandIn.Ids("LookUpID", 3), "TempCustomerGroupTable", StandIn.Ids("GrouID", 5)));
 
             Assert.Equal("RECashFlowChartDataSet", data.DataSetName);
-            Assert.Equal(new[] { "CashFlowDetails", "OutputData" }, Names(data));
+            Assert.Equal(new[] { "CashFlowDetails", "OutputData" }, StandIn.Names(data));
             Assert.Equal(5000m, data.Tables["CashFlowDetails"].Rows[0]["Amount"]);
             Assert.Equal(250000m, data.Tables["OutputData"].Rows[0]["SumAssured"]);
             Assert.Equal("EXECUTE VMGold.dbo.spRECashFlowChartData '#TempAgencyTable','','','#TempGrouTable','','','01/Apr/2024','31/Mar/2025','5,6,7,8',False",
@@ -169,16 +159,16 @@ namespace VMGold.Tests
             DataSet data = new CashFlowChartMI(dataLib).ProcessReportData(WithViews("RecordOnly", true, "ShowCurrentFinYrSumOnly", true,
                 "StartDate", "", "EndDate", ""));
 
-            Assert.Equal(new[] { "CashFlowDetails", "OutputData", "CashFlowSummary", "CFSummary" }, Names(data));
+            Assert.Equal(new[] { "CashFlowDetails", "OutputData", "CashFlowSummary", "CFSummary" }, StandIn.Names(data));
             Assert.EndsWith("'','','5,6,7',True", Sent(dataLib, "spRECashFlowChartData"));
             Assert.EndsWith("SpGetSummaryChartData '','','','','','','5,6,7'", Sent(dataLib, "SpGetSummaryChartData"));
 
             DataTable summary = data.Tables["CashFlowSummary"];
-            Assert.Equal(new object[] { 1, 2 }, Column(summary, "GrouID"));
-            Assert.Equal(new object[] { 150m, 7m }, Column(summary, "Band1"));
-            Assert.Equal(new object[] { 15m, 0m }, Column(summary, "Band2"));
-            Assert.Equal(new object[] { 0m, 4m }, Column(summary, "Band4"));
-            Assert.Equal(new object[] { 3m, 0m }, Column(summary, "Band6"));
+            Assert.Equal(new object[] { 1, 2 }, StandIn.Column(summary, "GrouID"));
+            Assert.Equal(new object[] { 150m, 7m }, StandIn.Column(summary, "Band1"));
+            Assert.Equal(new object[] { 15m, 0m }, StandIn.Column(summary, "Band2"));
+            Assert.Equal(new object[] { 0m, 4m }, StandIn.Column(summary, "Band4"));
+            Assert.Equal(new object[] { 3m, 0m }, StandIn.Column(summary, "Band6"));
 
             DataRow[] chart = data.Tables["CFSummary"].Select("", "GrouID, BandNo");
             Assert.Equal(new[] { "1:1:150", "1:2:15", "1:3:1", "1:4:0", "1:5:0", "2:1:7", "2:2:0", "2:3:0", "2:4:4", "2:5:0" },
@@ -202,8 +192,8 @@ namespace VMGold.Tests
 
             DataSet data = new CashFlowDueMI(dataLib).ProcessReportData(parameters);
 
-            Assert.Equal(new[] { "RECashFlowDueData" }, Names(data));
-            Assert.Equal(new object[] { "P-1", "P-2" }, Column(data.Tables[0], "PoliNo"));
+            Assert.Equal(new[] { "RECashFlowDueData" }, StandIn.Names(data));
+            Assert.Equal(new object[] { "P-1", "P-2" }, StandIn.Column(data.Tables[0], "PoliNo"));
             Assert.Equal("Dear client,", parameters.Item("ParagraphBefore").Value);
             Assert.Equal("With regards", parameters.Item("ParagraphAfter").Value);
             Assert.Contains("From VMGold.dbo.UXIntiMast Where IntiID = 8 and Type = 'F'", Assert.Single(StandIn.Calls(dataLib, "UXIntiMast")).CommandText);
@@ -225,9 +215,9 @@ namespace VMGold.Tests
                 "TempPolicyStatus", StandIn.Ids("LookUpID", 5, 6), "CallFrom", "PremCal", "StartDate", "01-Apr-2024", "EndDate", "31-Mar-2025"));
 
             Assert.Equal("RECompreChartDataSet", data.DataSetName);
-            Assert.Equal(new[] { "outputData", "CashFlowData", "RiderDetails", "PremiumCalendarData", "REFundValuationData", "MembGrouMapp" }, Names(data));
+            Assert.Equal(new[] { "outputData", "CashFlowData", "RiderDetails", "PremiumCalendarData", "REFundValuationData", "MembGrouMapp" }, StandIn.Names(data));
             Assert.Equal(new object[] { "spREComprehensiveChartData", "spREComprehensiveChartCashFlowData", "spREComprehensiveChartRiderDetails",
-                "spREComprehensiveChartPremCalData", "spREComprehensiveChartFundValuation" }, Names(data).Take(5).Select(n => data.Tables[n].Rows[0]["Source"]).ToArray());
+                "spREComprehensiveChartPremCalData", "spREComprehensiveChartFundValuation" }, StandIn.Names(data).Take(5).Select(n => data.Tables[n].Rows[0]["Source"]).ToArray());
             Assert.Equal("EXECUTE VMGold.dbo.spREComprehensiveChartData '','#TempSalesChannelTable','','#TempGrouTable','','','5,6'",
                 Sent(dataLib, "spREComprehensiveChartData"));
             Assert.EndsWith("'5,6','30/Jun/2024'", Sent(dataLib, "spREComprehensiveChartCashFlowData"));
@@ -262,9 +252,9 @@ namespace VMGold.Tests
                 "TempCustomerTable", null, "TempInsurerTable", StandIn.Ids("LookUpID", 4), "TempAgencyTable", null, "TempBranchTable", null, "TempSaleChnlTable", null));
 
             Assert.Equal("FundValuationDataSet", data.DataSetName);
-            Assert.Equal(new[] { "REFundValCustomerData", "REFundValuationData", "RENavHistData" }, Names(data));
-            Assert.Equal(new object[] { "Asha", "Ravi" }, Column(data.Tables["REFundValCustomerData"], "CustName"));
-            Assert.Equal(new object[] { 10.5m, 4m }, Column(data.Tables["REFundValuationData"], "Units"));
+            Assert.Equal(new[] { "REFundValCustomerData", "REFundValuationData", "RENavHistData" }, StandIn.Names(data));
+            Assert.Equal(new object[] { "Asha", "Ravi" }, StandIn.Column(data.Tables["REFundValCustomerData"], "CustName"));
+            Assert.Equal(new object[] { 10.5m, 4m }, StandIn.Column(data.Tables["REFundValuationData"], "Units"));
             Assert.Equal(21.5m, data.Tables["RENavHistData"].Rows[0]["Nav"]);
             Assert.Equal("EXECUTE VMGold.dbo.spREFundValuation '','','','#TempGrouTable','','#TempInsurerTable'", Sent(dataLib, "spREFundValuation"));
             Assert.EndsWith("spREFundValuationData '#TempPolicyTable'", Sent(dataLib, "spREFundValuationData"));
@@ -284,7 +274,7 @@ namespace VMGold.Tests
             DataSet data = new InsurerUlipFundValuationMI(dataLib).ProcessReportData(StandIn.Params("TempCustomerGroupTable", null,
                 "TempCustomerTable", null, "TempInsurerTable", null, "TempAgencyTable", null, "TempBranchTable", null, "TempSaleChnlTable", null));
 
-            Assert.Equal(new[] { "REFundValCustomerData", "REFundValuationData" }, Names(data));
+            Assert.Equal(new[] { "REFundValCustomerData", "REFundValuationData" }, StandIn.Names(data));
             Assert.Empty(StandIn.Calls(dataLib, "spREUniqueFundIDGet"));
             Assert.Empty(StandIn.Calls(dataLib, "spRENavHistData"));
         }
@@ -303,8 +293,8 @@ namespace VMGold.Tests
                 "FromDate", new DateTime(2024, 4, 1), "ToDate", new DateTime(2025, 3, 31)));
 
             Assert.Equal("InsuUlipFundLedgerDataSet", data.DataSetName);
-            Assert.Equal(new[] { "REFundLedgerTable", "RENavHistData" }, Names(data));
-            Assert.Equal(new object[] { 12.25m, 3m }, Column(data.Tables["REFundLedgerTable"], "Units"));
+            Assert.Equal(new[] { "REFundLedgerTable", "RENavHistData" }, StandIn.Names(data));
+            Assert.Equal(new object[] { 12.25m, 3m }, StandIn.Column(data.Tables["REFundLedgerTable"], "Units"));
             Assert.Equal(19.75m, data.Tables["RENavHistData"].Rows[0]["Nav"]);
             Assert.Equal("EXECUTE VMGold.dbo.spREFundLedger '','#TempSaleChnlBranchTable','#TempSalesChannelTable','#TempCustomerTable','','#TempPolicyTable','01/Apr/2024','31/Mar/2025'",
                 Sent(dataLib, "spREFundLedger"));

@@ -10,11 +10,6 @@ namespace VMGold.Tests
 {
     public class LifeInsuranceReportsTests
     {
-        private static string[] Names(DataSet data)
-        {
-            return data.Tables.Cast<DataTable>().Select(t => t.TableName).ToArray();
-        }
-
         private static string[] Texts(DataLib dataLib, string procedure)
         {
             return StandIn.Calls(dataLib, procedure).Select(c => c.CommandText).ToArray();
@@ -30,7 +25,7 @@ namespace VMGold.Tests
             DataSet data = new InsuranceSummaryMI(dataLib).ProcessReportData(StandIn.Params("GroupID", 12, "MembID", 34));
 
             Assert.Equal("ReInsuranceSummaryDataset", data.DataSetName);
-            Assert.Equal(new[] { "InsuranceSummary", "LapsedPolicesData" }, Names(data));
+            Assert.Equal(new[] { "InsuranceSummary", "LapsedPolicesData" }, StandIn.Names(data));
             Assert.Equal(250000m, data.Tables["InsuranceSummary"].Rows[1]["SumAssured"]);
             Assert.Equal("P-9", data.Tables["LapsedPolicesData"].Rows[0]["PolicyNo"]);
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spGetInsuranceSummary 12,34" }, Texts(dataLib, "spGetInsuranceSummary"));
@@ -49,7 +44,7 @@ namespace VMGold.Tests
             DataSet data = new LIDigitalHandbook(dataLib).ProcessReportData(StandIn.Params("GrouID", 5));
             Assert.Equal(ConnectionState.Closed, connection.State);
 
-            Assert.Equal(new[] { "Table", "Table1" }, Names(data));
+            Assert.Equal(new[] { "Table", "Table1" }, StandIn.Names(data));
             Assert.Equal("Sharma Family", data.Tables[0].Rows[0]["GrouName"]);
             Assert.Equal(1200m, data.Tables[1].Rows[0]["Premium"]);
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLIDigitalHandbook 5" }, Texts(dataLib, "spLIDigitalHandbook"));
@@ -71,7 +66,7 @@ namespace VMGold.Tests
                 StandIn.Params("SearchBy", 2, "SearchContext", "O'", "PageSize", 20, "PageNumber", 3));
 
             Assert.Equal("RECRMDataSet", data.DataSetName);
-            Assert.Equal(new[] { "CRMData" }, Names(data));
+            Assert.Equal(new[] { "CRMData" }, StandIn.Names(data));
             Assert.Equal(new object[] { 7, 8 }, data.Tables["CRMData"].Rows.Cast<DataRow>().Select(r => r["GrouID"]).ToArray());
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuCRM 2,'O''',20,3" }, Texts(dataLib, "spLifeInsuCRM"));
         }
@@ -94,7 +89,7 @@ namespace VMGold.Tests
 
             DataSet data = new LifeInsurenceCRMPortFolioMI(dataLib).ProcessReportData(pp);
 
-            Assert.Equal(new[] { "OutputData" }, Names(data));
+            Assert.Equal(new[] { "OutputData" }, StandIn.Names(data));
             Assert.Equal("In Force", data.Tables["OutputData"].Rows[0]["Status"]);
             Assert.Equal(new[] { expected }, Texts(dataLib, "spRECRMLifeInsurencePortFolioData"));
         }
@@ -116,7 +111,7 @@ namespace VMGold.Tests
             DataSet data = PremiumCalendar(dataLib, false, false);
 
             Assert.Equal("REpremCalenDataSet", data.DataSetName);
-            Assert.Equal(new[] { "PremCalenData", "PolicyDetails" }, Names(data));
+            Assert.Equal(new[] { "PremCalenData", "PolicyDetails" }, StandIn.Names(data));
             Assert.Equal(1000m, data.Tables["PremCalenData"].Rows[0]["Apr"]);
             Assert.Equal("LIC", data.Tables["PolicyDetails"].Rows[0]["Insurer"]);
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMPremiumCalenderData 4,9,'All','01-Apr-2024','31-Mar-2025','3,5,6,7,8,4'" },
@@ -155,7 +150,7 @@ namespace VMGold.Tests
                 "GroupID", 4, "MembID", 9, "FilterBy", "All", "RecordOnly", false,
                 "StartDate", new DateTime(2024, 4, 1), "EndDate", new DateTime(2034, 3, 31)));
 
-            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData" }, Names(data));
+            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData" }, StandIn.Names(data));
             Assert.Equal(50000m, data.Tables["CashFlowDetailsData"].Rows[0]["Amount"]);
             Assert.Equal("P-1", data.Tables["OutputData"].Rows[0]["PolicyNo"]);
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMCashFlowData 4,9,'All','5,7,6,8','01/Apr/2024','31/Mar/2034'" },
@@ -181,7 +176,7 @@ namespace VMGold.Tests
                 "GroupID", 4, "MembID", 0, "FilterBy", "All", "RecordOnly", true,
                 "StartDate", "", "EndDate", "", "ShowCurrentFinYrSumOnly", true));
 
-            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData", "CashFlowSummary", "CFSummary" }, Names(data));
+            Assert.Equal(new[] { "CashFlowDetails", "CashFlowDetailsData", "OutputData", "CashFlowSummary", "CFSummary" }, StandIn.Names(data));
             DataTable summary = data.Tables["CashFlowSummary"];
             Assert.Equal(2, summary.Rows.Count);
             Assert.Equal(new[] { 150m, 200m, 30m, 0m, 5m, 11m }, Enumerable.Range(1, 6).Select(b => summary.Rows[0]["Band" + b]).Cast<decimal>().ToArray());
@@ -222,7 +217,7 @@ namespace VMGold.Tests
 
             Assert.Equal("FactSheetDataSet", data.DataSetName);
             Assert.Equal(new[] { "ProductData", "PremModesData", "RiderData", "MortalityCharges", "ProductGroup", "FundData",
-                "ProdAddiInfoData", "PremiumAllocationCharges", "PolicyAdminCharges", "CashFlowData" }, Names(data));
+                "ProdAddiInfoData", "PremiumAllocationCharges", "PolicyAdminCharges", "CashFlowData" }, StandIn.Names(data));
             Assert.Equal("Jeevan Anand", data.Tables["ProductData"].Rows[0]["ProdName"]);
             Assert.Equal("MortalityCharge", data.Tables["MortalityCharges"].Rows[0]["Item"]);
             Assert.Equal(new[] { 3, 4 }, StandIn.TempIds(dataLib, "TempInsurerTable"));
@@ -250,7 +245,7 @@ namespace VMGold.Tests
                 "BrochurePath", "", "DecryptedPath", "", "ReportType", (byte)2));
 
             Assert.Equal(new[] { "ProductData", "PremModesData", "RiderData", "ProductGroup", "FundData",
-                "ProdAddiInfoData", "PremiumAllocationCharges", "PolicyAdminCharges", "CashFlowData" }, Names(data));
+                "ProdAddiInfoData", "PremiumAllocationCharges", "PolicyAdminCharges", "CashFlowData" }, StandIn.Names(data));
             Assert.Equal("CompetRider", data.Tables["RiderData"].Rows[0]["Item"]);
             Assert.False(StandIn.Connection(dataLib).TempTables.Tables.Contains("TempProdTable"));
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spREProductCompetition '#TempInsurerTable',''" }, Texts(dataLib, "spREProductCompetition"));

@@ -14,11 +14,6 @@ namespace VMGold.Tests
     /// </summary>
     public class MFClientReportsTests
     {
-        private static object[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
-        }
-
         private static RecordedCommand Call(DataLib dataLib, string procedure)
         {
             return StandIn.Calls(dataLib, procedure).Single();
@@ -47,7 +42,7 @@ namespace VMGold.Tests
                 "callByMail", 0, "tranPeriodCheck", true, "TranDateUpTo", "31-Mar-2024",
                 "NavUpTo", true, "NavDateUpTo", "28-Mar-2024", "IsNotRedeemed", true, "orderBy", "F"), "GetGainLossData");
 
-            Assert.Equal(new object[] { 120.5m, -3.25m }, Column(result.Tables["REGainLossTable"], "Gain"));
+            Assert.Equal(new object[] { 120.5m, -3.25m }, StandIn.Column(result.Tables["REGainLossTable"], "Gain"));
             RecordedCommand call = Call(dataLib, "uspGainLossForComprehensive_new");
             Assert.Equal(CommandType.StoredProcedure, call.CommandType);
             Assert.Equal("VMGold.dbo.uspGainLossForComprehensive_new", call.CommandText);
@@ -81,8 +76,8 @@ namespace VMGold.Tests
 
             Assert.Equal(new[] { "REGainLossLedgerTable", "UniqueFundPolicyData", "RENavHistData" },
                 result.Tables.Cast<DataTable>().Select(t => t.TableName));
-            Assert.Equal(new object[] { 18, 21 }, Column(result.Tables["UniqueFundPolicyData"], "FundID"));
-            Assert.Equal(new object[] { 12.3456m }, Column(result.Tables["RENavHistData"], "NAV"));
+            Assert.Equal(new object[] { 18, 21 }, StandIn.Column(result.Tables["UniqueFundPolicyData"], "FundID"));
+            Assert.Equal(new object[] { 12.3456m }, StandIn.Column(result.Tables["RENavHistData"], "NAV"));
             RecordedCommand ledger = Call(dataLib, "spREGainLossLedgerTable");
             Assert.Equal("31/Mar/2024", ledger.Parameters["@TransDate"]);
             Assert.Equal("1", ledger.Parameters["@callByMail"]);
@@ -111,7 +106,7 @@ namespace VMGold.Tests
                 "TempProvisionalRedemption", redemption.DefaultView), "GetMainShortTermGLData");
 
             Assert.Equal("ShortTermGainLossTable", result.Tables.Cast<DataTable>().Single().TableName);
-            Assert.Equal(new object[] { 310.75m }, Column(result.Tables[0], "STGain"));
+            Assert.Equal(new object[] { 310.75m }, StandIn.Column(result.Tables[0], "STGain"));
             RecordedCommand call = Call(dataLib, "spREShortLongTermGains");
             Assert.Equal("VMGold.dbo.spREShortLongTermGains", call.CommandText);
             Assert.Equal(0, call.Parameters["@callByMail"]);
@@ -121,9 +116,9 @@ namespace VMGold.Tests
             Assert.Equal(new[] { 7, 9 }, StandIn.TempIds(dataLib, "TempCustomers"));
             Assert.Equal(new[] { 18 }, StandIn.TempIds(dataLib, "TempFunds"));
             DataTable landed = StandIn.Connection(dataLib).TempTables.Tables["TempProvisionalRedemption"];
-            Assert.Equal(new object[] { 4, 6 }, Column(landed, "FoliID"));
-            Assert.Equal(new object[] { 18, 21 }, Column(landed, "FundID"));
-            Assert.Equal(new object[] { 2500.5m, 100m }, Column(landed, "RedeemAmount"));
+            Assert.Equal(new object[] { 4, 6 }, StandIn.Column(landed, "FoliID"));
+            Assert.Equal(new object[] { 18, 21 }, StandIn.Column(landed, "FundID"));
+            Assert.Equal(new object[] { 2500.5m, 100m }, StandIn.Column(landed, "RedeemAmount"));
         }
 
         [Fact]
@@ -138,8 +133,8 @@ namespace VMGold.Tests
                 "TempCustomers", null, "TaxableLT", true, "ChkTranDeta", true), "GetMainShortTermGLData");
 
             Assert.Equal(new[] { "ShortTermGainLossTable", "RETranDetaCaptGain" }, result.Tables.Cast<DataTable>().Select(t => t.TableName));
-            Assert.Equal(new object[] { 90m }, Column(result.Tables[0], "LTGain"));
-            Assert.Equal(new object[] { 501 }, Column(result.Tables[1], "TranID"));
+            Assert.Equal(new object[] { 90m }, StandIn.Column(result.Tables[0], "LTGain"));
+            Assert.Equal(new object[] { 501 }, StandIn.Column(result.Tables[1], "TranID"));
             Assert.Equal("VMGold.dbo.spREShortLongTermGains_Wealth", Call(dataLib, "spREShortLongTerm").CommandText);
             RecordedCommand details = Call(dataLib, "spRETranDetaCaptGain");
             Assert.Equal(1, details.Parameters["@callByMail"]);
@@ -159,8 +154,8 @@ namespace VMGold.Tests
                 "RedeemDate", new DateTime(2024, 3, 31), "OldFundID", null,
                 "PurcDate", new DateTime(2023, 9, 13), "PurcOldFundID", 12), "GetExitLoadPerc");
 
-            Assert.Equal(new object[] { 15000m }, Column(inwards.Tables["RETotalInwardTable"], "TotalInward"));
-            Assert.Equal(new object[] { 1.0m }, Column(exitLoad.Tables["ExitLoadData"], "ExitLoadPerc"));
+            Assert.Equal(new object[] { 15000m }, StandIn.Column(inwards.Tables["RETotalInwardTable"], "TotalInward"));
+            Assert.Equal(new object[] { 1.0m }, StandIn.Column(exitLoad.Tables["ExitLoadData"], "ExitLoadPerc"));
             Assert.Equal("EXECUTE VMGold.dbo.spREShortLongTermInwards 4", Call(dataLib, "spREShortLongTermInwards").CommandText);
             Assert.Equal("EXECUTE VMGold.dbo.spGetExitLoadPerc 18,200,'31/Mar/2024','13/Sep/2023',0,12",
                 Call(dataLib, "spGetExitLoadPerc").CommandText);
@@ -176,7 +171,7 @@ namespace VMGold.Tests
                 "callByMail", 1, "StartDate", new DateTime(2023, 4, 1), "EndDate", new DateTime(2024, 3, 31),
                 "ShowPartialFolioNo", 1, "TempCustomers", StandIn.Ids("LookUpID", 3)), "GetProvisionalRedemption");
 
-            Assert.Equal(new object[] { 120.125m }, Column(result.Tables[0], "RedeemableUnits"));
+            Assert.Equal(new object[] { 120.125m }, StandIn.Column(result.Tables[0], "RedeemableUnits"));
             RecordedCommand call = Call(dataLib, "spGetProvRedemptionData");
             Assert.Equal("VMGold.dbo.spGetProvRedemptionData", call.CommandText);
             Assert.Equal(new[] { "@callByMail", "@financialStartDate", "@financialEndDate", "@showPartialFolioNo" }, call.Parameters.Keys);
@@ -197,8 +192,8 @@ namespace VMGold.Tests
                 "SystematicID", 55, "TempCustomers", StandIn.Ids("LookUpID", 2, 5)), "GetSIPValuationData");
 
             Assert.Equal("REPortfolioDetailData", result.DataSetName);
-            Assert.Equal(new object[] { 33.5m }, Column(result.Tables["InwardTable"], "Units"));
-            Assert.Equal(new object[] { 5000m }, Column(result.Tables["SIPMasterTable"], "Amount"));
+            Assert.Equal(new object[] { 33.5m }, StandIn.Column(result.Tables["InwardTable"], "Units"));
+            Assert.Equal(new object[] { 5000m }, StandIn.Column(result.Tables["SIPMasterTable"], "Amount"));
             RecordedCommand inwards = Call(dataLib, "spPortfolioDetailTransactions_new");
             Assert.Equal(1, inwards.Parameters["@isGroupWise"]);
             Assert.Equal("28-Mar-2024", inwards.Parameters["@navDateUpto"]);
@@ -224,7 +219,7 @@ namespace VMGold.Tests
                 "NavUpTo", true, "NavDateUpTo", "28-Mar-2024", "IsNotRedeemed", false));
 
             Assert.Equal("folioLedgerDataSet", result.DataSetName);
-            Assert.Equal(new object[] { 1000m, 250m }, Column(result.Tables["folioLedgerTable"], "Amount"));
+            Assert.Equal(new object[] { 1000m, 250m }, StandIn.Column(result.Tables["folioLedgerTable"], "Amount"));
             Assert.Equal("VMGold", Call(dataLib, "DB_ID").Parameters["@dbName"]);
             RecordedCommand call = Call(dataLib, "spREFolioLedger");
             Assert.Equal("VMGold.dbo.spREFolioLedger", call.CommandText);
@@ -247,7 +242,7 @@ namespace VMGold.Tests
                 "StartDate", "NULL", "EndDate", "NULL", "callByMail", 1, "tranPeriodCheck", false,
                 "TempGroup", StandIn.Ids("LookUpID", 3), "TempFolio", null));
 
-            Assert.Equal(new object[] { 11 }, Column(result.Tables["folioLedgerTable"], "FoliID"));
+            Assert.Equal(new object[] { 11 }, StandIn.Column(result.Tables["folioLedgerTable"], "FoliID"));
             Assert.Equal("EXECUTE VMGold.dbo.spREFolioID 1", Call(dataLib, "spREFolioID ").CommandText);
             Assert.Equal(new[] { 3 }, StandIn.TempIds(dataLib, "TempCustomers"));
             Assert.Equal(new[] { 11, 12 }, StandIn.TempIds(dataLib, "TempFolio"));
@@ -285,8 +280,8 @@ namespace VMGold.Tests
                 "membID", 12, "TransactionDate", "31-Mar-2024", "ShowPartialFolioNo", 1));
 
             Assert.Equal(tables.Split(','), result.Tables.Cast<DataTable>().Select(t => t.TableName));
-            Assert.Equal(new object[] { 21.5m }, Column(result.Tables[0], "AvgCost"));
-            Assert.Equal(new object[] { 20m }, Column(result.Tables["ELSSRedemptionsAvailableTable"], "Units"));
+            Assert.Equal(new object[] { 21.5m }, StandIn.Column(result.Tables[0], "AvgCost"));
+            Assert.Equal(new object[] { 20m }, StandIn.Column(result.Tables["ELSSRedemptionsAvailableTable"], "Units"));
             Assert.Equal("EXECUTE VMGold.dbo.spAvailableRedemptionsGet_NEW 12,18,'31-Mar-2024',1",
                 Call(dataLib, "spAvailableRedemptionsGet_NEW").CommandText);
         }
@@ -301,7 +296,7 @@ namespace VMGold.Tests
                 "TransactionFrom", "01-Apr-2023", "TransactionUpTo", "31-Mar-2024", "fundID", 0, "folioID", 0,
                 "TempCustomers", StandIn.Ids("LookUpID", 7), "ShowPartialFolioNo", 1, "whereClause", null));
 
-            Assert.Equal(new object[] { 75.25m }, Column(result.Tables["LongTermTable"], "LTUnits"));
+            Assert.Equal(new object[] { 75.25m }, StandIn.Column(result.Tables["LongTermTable"], "LTUnits"));
             Assert.Equal("EXECUTE VMGold.dbo.spAvailableRedemptionsPaging_new 1", Call(dataLib, "spAvailableRedemptionsPaging_new").CommandText);
             Assert.Equal(new[] { 7 }, StandIn.TempIds(dataLib, "TempCustomers"));
         }
@@ -316,7 +311,7 @@ namespace VMGold.Tests
                 "TransactionFrom", "01-Apr-2023", "TransactionUpTo", "31-Mar-2024", "fundID", 18, "folioID", 4));
 
             Assert.Equal(1, result.Tables.Count);
-            Assert.Equal(new object[] { 12.75m }, Column(result.Tables["AbsReturnTable"], "AbsReturn"));
+            Assert.Equal(new object[] { 12.75m }, StandIn.Column(result.Tables["AbsReturnTable"], "AbsReturn"));
             Assert.Equal("EXECUTE VMGold.dbo.spREFolioDetailsGet 4,18,'31-Mar-2024'", Call(dataLib, "spREFolioDetailsGet").CommandText);
             Assert.Empty(StandIn.Calls(dataLib, "spAvailableRedemptionsPaging_new"));
         }

@@ -15,11 +15,6 @@ namespace VMGold.Tests
     /// </summary>
     public class MFListReportsTests
     {
-        private static object[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
-        }
-
         [Fact]
         public void GetMailDataFillsGivenSelectionsDropsTheOthersAndReadsGroupMails()
         {
@@ -39,7 +34,7 @@ namespace VMGold.Tests
             Assert.Equal("REMailIDData", result.DataSetName);
             DataTable mails = Assert.Single(result.Tables.Cast<DataTable>());
             Assert.Equal("REMailIDTable", mails.TableName);
-            Assert.Equal(new object[] { "shah@example.com", "rao@example.com" }, Column(mails, "EMail"));
+            Assert.Equal(new object[] { "shah@example.com", "rao@example.com" }, StandIn.Column(mails, "EMail"));
             Assert.Equal(new[] { 3, 8 }, StandIn.TempIds(dataLib, "TempGrouTable"));
             Assert.Equal(new[] { 11 }, StandIn.TempIds(dataLib, "TempBranches"));
             // null and empty selections are dropped, so no stale IDs reach the procedure
@@ -64,8 +59,8 @@ namespace VMGold.Tests
             DataSet summary = report.ProcessReportDataEx(StandIn.Params("GrouID", "12", "MembID", 34), "GetAssetAllocationSummary");
             DataSet details = report.ProcessReportDataEx(StandIn.Params("MembId", 34), "GetAssetAllocationDetails");
 
-            Assert.Equal(new object[] { "Equity", "Debt" }, Column(Assert.Single(summary.Tables.Cast<DataTable>()), "CateName"));
-            Assert.Equal(new object[] { "Alpha Equity Fund" }, Column(Assert.Single(details.Tables.Cast<DataTable>()), "SchemeName"));
+            Assert.Equal(new object[] { "Equity", "Debt" }, StandIn.Column(Assert.Single(summary.Tables.Cast<DataTable>()), "CateName"));
+            Assert.Equal(new object[] { "Alpha Equity Fund" }, StandIn.Column(Assert.Single(details.Tables.Cast<DataTable>()), "SchemeName"));
 
             RecordedCommand summaryCall = Assert.Single(StandIn.Calls(dataLib, "spGetAssetAllocationSummary"));
             Assert.Equal(CommandType.StoredProcedure, summaryCall.CommandType);
@@ -90,7 +85,7 @@ namespace VMGold.Tests
                 "GroupID", "7", "Month", 4, "Year", 2010, "fromdate", "01-Apr-2010", "todate", "30-Apr-2010",
                 "Mode", "M", "RMID", 5, "Flag", "A", "RatingId", 2));
 
-            Assert.Equal(new object[] { "Review meeting" }, Column(Assert.Single(result.Tables.Cast<DataTable>()), "Activity"));
+            Assert.Equal(new object[] { "Review meeting" }, StandIn.Column(Assert.Single(result.Tables.Cast<DataTable>()), "Activity"));
             RecordedCommand call = Assert.Single(StandIn.Calls(dataLib, "spActivityReportGet"));
             Assert.Equal(CommandType.Text, call.CommandType);
             Assert.Equal("EXECUTE VMGold.dbo.spActivityReportGet @GroupId,@Month,@Year,@FromDate,@ToDate,@Mode,@RMID,@Flag,@RatingId", call.CommandText);
@@ -112,7 +107,7 @@ namespace VMGold.Tests
             Assert.Equal("MailingListData", result.DataSetName);
             DataTable labels = Assert.Single(result.Tables.Cast<DataTable>());
             Assert.Equal("MailingListTable", labels.TableName);
-            Assert.Equal(new object[] { "Pune", "Nashik" }, Column(labels, "City"));
+            Assert.Equal(new object[] { "Pune", "Nashik" }, StandIn.Column(labels, "City"));
             Assert.Equal(new[] { 21, 22 }, StandIn.TempIds(dataLib, "TempCustomers"));
             RecordedCommand call = Assert.Single(StandIn.Calls(dataLib, "spMailingList"));
             Assert.Equal(CommandType.StoredProcedure, call.CommandType);
@@ -152,7 +147,7 @@ namespace VMGold.Tests
             Assert.Equal("REPANRegiData", result.DataSetName);
             DataTable letters = Assert.Single(result.Tables.Cast<DataTable>());
             Assert.Equal("REPANRegiTbl", letters.TableName);
-            Assert.Equal(new object[] { "ABCPS1234K", "BCDPR5678L" }, Column(letters, "PANNo"));
+            Assert.Equal(new object[] { "ABCPS1234K", "BCDPR5678L" }, StandIn.Column(letters, "PANNo"));
             Assert.Equal(new[] { 501, 502 }, StandIn.TempIds(dataLib, "TempFoliTbl"));
             Assert.Equal("Execute VMGold.dbo.spREPANRegiLettGet", Assert.Single(StandIn.Calls(dataLib, "spREPANRegiLettGet")).CommandText);
         }

@@ -29,11 +29,6 @@ namespace VMGold.Tests
             return StandIn.Calls(dataLib, procedure).Single(c => c.CommandType == CommandType.StoredProcedure);
         }
 
-        private static string[] Names(DataSet dataSet)
-        {
-            return dataSet.Tables.Cast<DataTable>().Select(t => t.TableName).ToArray();
-        }
-
         /// <summary>The filter parameters every portfolio summary page hands in.</summary>
         private static ProcessParameters SummaryParams(params object[] more)
         {
@@ -52,7 +47,7 @@ namespace VMGold.Tests
             DataSet ds = new PortfolioSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
             Assert.Equal("REPortfolioSummaryData", ds.DataSetName);
-            Assert.Equal(new[] { "portFolioSummaryDataTable" }, Names(ds));
+            Assert.Equal(new[] { "portFolioSummaryDataTable" }, StandIn.Names(ds));
             Assert.Equal(new object[] { "Beta Debt", 40m, 4200m }, ds.Tables[0].Rows[1].ItemArray);
             RecordedCommand call = ProcedureCall(dataLib, "spREPortfolioSummary");
             Assert.Equal("VMGold.dbo.spREPortfolioSummary", call.CommandText);
@@ -80,7 +75,7 @@ namespace VMGold.Tests
             DataSet ds = master.ProcessReportDataEx(StandIn.Params("FolioID", 501, "FundID", 77, "AMCID", 9), "GetXirrAmount");
 
             Assert.Equal("REXirrTranAmouData", ds.DataSetName);
-            Assert.Equal(new[] { "REXirrTranAmouTable" }, Names(ds));
+            Assert.Equal(new[] { "REXirrTranAmouTable" }, StandIn.Names(ds));
             Assert.Equal(new[] { -5000m, 5600m }, ds.Tables[0].Rows.Cast<DataRow>().Select(r => (decimal)r["Amount"]));
             Assert.Equal("EXECUTE VMGold.dbo.spXIRRTransactionGet 9 , 501 ,77", StandIn.Calls(dataLib, "spXIRRTransactionGet").Single().CommandText);
 
@@ -97,7 +92,7 @@ namespace VMGold.Tests
 
             DataSet ds = new PortfolioExposureDALMaster(dataLib).ProcessReportDataEx(SummaryParams(), "GetPortfolioData");
 
-            Assert.Equal(new[] { "portFolioSummaryDataTable" }, Names(ds));
+            Assert.Equal(new[] { "portFolioSummaryDataTable" }, StandIn.Names(ds));
             Assert.Equal(980m, ds.Tables[0].Rows[0]["MarketValue"]);
             RecordedCommand call = ProcedureCall(dataLib, "spREPortfolioSummary");
             Assert.Equal(DBNull.Value, call.Parameters["@navUpToDate"]);
@@ -120,7 +115,7 @@ namespace VMGold.Tests
 
             DataSet ds = new PortfolioSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
-            Assert.Equal(("portFolioSummaryDataTable," + names).Split(','), Names(ds));
+            Assert.Equal(("portFolioSummaryDataTable," + names).Split(','), StandIn.Names(ds));
             Assert.Equal("third", ds.Tables[2].Rows[0]["Part"]);
             RecordedCommand call = ProcedureCall(dataLib, "spREPortfolioSummary");
             Assert.Equal(includeSummary, call.Parameters["@includeSummary"]);
@@ -138,7 +133,7 @@ namespace VMGold.Tests
 
             DataSet ds = new PortfolioSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
-            Assert.Equal(new[] { "portFolioSummaryDataTable", "GoalWiseMappedInvests" }, Names(ds));
+            Assert.Equal(new[] { "portFolioSummaryDataTable", "GoalWiseMappedInvests" }, StandIn.Names(ds));
             Assert.Equal(250000m, ds.Tables["GoalWiseMappedInvests"].Rows[0]["Invested"]);
             Assert.Equal("EXECUTE VMGold.dbo.spREPortfolioSummaryGoalMappedInvest 0, '" + D(2024, 1, 15) + "',NULL,0,True,False",
                 StandIn.Calls(dataLib, "spREPortfolioSummaryGoalMappedInvest").Single().CommandText);
@@ -169,7 +164,7 @@ namespace VMGold.Tests
             DataSet ds = new PortfolioTransactionSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
             Assert.Equal("portFolioTransactionSummaryDataset", ds.DataSetName);
-            Assert.Equal(new[] { "portFolioTransactionSummaryDataTable" }, Names(ds));
+            Assert.Equal(new[] { "portFolioTransactionSummaryDataTable" }, StandIn.Names(ds));
             Assert.Equal(new object[] { "Alpha Equity", 10000m, 2500m }, ds.Tables[0].Rows[0].ItemArray);
             RecordedCommand call = ProcedureCall(dataLib, "spREPortfolioTransactionSummary");
             Assert.Equal("VMGold.dbo.spREPortfolioTransactionSummary", call.CommandText);
@@ -195,7 +190,7 @@ namespace VMGold.Tests
 
             DataSet ds = new PortfolioTransactionSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
-            Assert.Equal(new[] { "portFolioTransactionSummaryDataTable" }, Names(ds));
+            Assert.Equal(new[] { "portFolioTransactionSummaryDataTable" }, StandIn.Names(ds));
             Assert.Equal(4300m, ds.Tables[0].Rows[0]["ClosingValue"]);
             RecordedCommand call = StandIn.Calls(dataLib, "spREPortfolioTransactionSummary").Single();
             Assert.Equal("VMGold.dbo.spREPortfolioTransactionSummaryDatePeriod_new", call.CommandText);
@@ -234,7 +229,7 @@ namespace VMGold.Tests
             DataSet ds = new PortfolioPresentationMaster(dataLib).ProcessReportData(pp);
 
             Assert.Equal("REPortfolioPresentationDataSet", ds.DataSetName);
-            Assert.Equal(new[] { "REPortfolioPresentationTable" }, Names(ds));
+            Assert.Equal(new[] { "REPortfolioPresentationTable" }, StandIn.Names(ds));
             Assert.Equal(725000m, ds.Tables[0].Rows[0]["TotalValue"]);
             Assert.Equal("EXECUTE VMGold.dbo.spREPortfolioPresentation '#TempCustomerTable','','#TempSubBrokerTable','Name'",
                 StandIn.Calls(dataLib, "spREPortfolioPresentation").Single().CommandText);
@@ -260,7 +255,7 @@ namespace VMGold.Tests
             DataSet ds = new ConsolidatedInvestChartSqlServerDalMaster(dataLib).ProcessReportDataEx(pp, "GetMFData");
 
             Assert.Equal("MFDataSet", ds.DataSetName);
-            Assert.Equal(new[] { "GroupDetailDataTable", "portFolioSummaryDataTable", "REGainLossTable", "SIPDataTable" }, Names(ds));
+            Assert.Equal(new[] { "GroupDetailDataTable", "portFolioSummaryDataTable", "REGainLossTable", "SIPDataTable" }, StandIn.Names(ds));
             Assert.Equal("Mehta Family", ds.Tables[0].Rows[0]["GrouName"]);
             Assert.Equal(1800m, ds.Tables[2].Rows[0]["GainLoss"]);
             Assert.Equal(2000m, ds.Tables[3].Rows[0]["SIPAmount"]);
@@ -305,7 +300,7 @@ namespace VMGold.Tests
             DataSet ds = new ComprehensivePortfolioChartMaster(dataLib).ProcessReportDataEx(
                 StandIn.Params("TempGroup", null, "TempGroupDetail", null), "GetMFData");
 
-            Assert.Equal(new[] { "GroupDetailDataTable", "portFolioSummaryDataTable", "REGainLossTable", "SIPDataTable" }, Names(ds));
+            Assert.Equal(new[] { "GroupDetailDataTable", "portFolioSummaryDataTable", "REGainLossTable", "SIPDataTable" }, StandIn.Names(ds));
             Assert.Equal(15000m, ds.Tables[1].Rows[0]["MarketValue"]);
             Assert.Equal("EXECUTE VMGold.dbo.spDropTempTable '#TempCustomers'", StandIn.Connection(dataLib).Commands[0].CommandText);
         }
@@ -323,7 +318,7 @@ namespace VMGold.Tests
             DataSet ds = master.ProcessReportData(pp);
 
             Assert.Equal("GoalwisePortfolioDataSet", ds.DataSetName);
-            Assert.Equal(new[] { "GoalwisePortfolioData" }, Names(ds));
+            Assert.Equal(new[] { "GoalwisePortfolioData" }, StandIn.Names(ds));
             Assert.Equal(new object[] { "Education", 300000m, 342000m }, ds.Tables[0].Rows[0].ItemArray);
             Assert.Equal("EXECUTE VMGold.dbo.spREPortfolioSummaryGoalMappedInvest 0, '" + D(2024, 6, 30) + "','" + D(2024, 6, 28) + "',2,False,True,1",
                 StandIn.Calls(dataLib, "spREPortfolioSummaryGoalMappedInvest").Single().CommandText);
@@ -333,7 +328,7 @@ namespace VMGold.Tests
             Assert.Contains("FROM VMGold.dbo. UMNAV  A", navInsert);
             Assert.Contains("T.TranDate <= '30-Jun-2024'", navInsert);
 
-            Assert.Equal(new[] { "GoalwisePortfolioData" }, Names(master.ProcessReportDataEx(pp, "GetGoalwisePortfolio")));
+            Assert.Equal(new[] { "GoalwisePortfolioData" }, StandIn.Names(master.ProcessReportDataEx(pp, "GetGoalwisePortfolio")));
         }
 
         [Fact]

@@ -66,6 +66,18 @@ namespace VMGold.Tests
             return table.DefaultView;
         }
 
+        /// <summary>The names of a report's tables, in order.</summary>
+        public static string[] Names(DataSet data)
+        {
+            return data.Tables.Cast<DataTable>().Select(t => t.TableName).ToArray();
+        }
+
+        /// <summary>A column's values, row after row.</summary>
+        public static object[] Column(DataTable table, string column)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => r[column]).ToArray();
+        }
+
         public static StandInConnection Connection(DataLib dataLib)
         {
             return (StandInConnection)dataLib.GetConnection();
