@@ -75,7 +75,7 @@ namespace VMGold.Tests
                 "NavUpTo", navUpTo, "NavDateUpTo", "28-Mar-2024"), "GetGainLossData");
 
             Assert.Equal(new[] { "REGainLossLedgerTable", "UniqueFundPolicyData", "RENavHistData" },
-                result.Tables.Cast<DataTable>().Select(t => t.TableName));
+                StandIn.Names(result));
             Assert.Equal(new object[] { 18, 21 }, StandIn.Column(result.Tables["UniqueFundPolicyData"], "FundID"));
             Assert.Equal(new object[] { 12.3456m }, StandIn.Column(result.Tables["RENavHistData"], "NAV"));
             RecordedCommand ledger = Call(dataLib, "spREGainLossLedgerTable");
@@ -132,7 +132,7 @@ namespace VMGold.Tests
                 "callByMail", 1, "StartDate", new DateTime(2023, 4, 1), "EndDate", new DateTime(2024, 3, 31),
                 "TempCustomers", null, "TaxableLT", true, "ChkTranDeta", true), "GetMainShortTermGLData");
 
-            Assert.Equal(new[] { "ShortTermGainLossTable", "RETranDetaCaptGain" }, result.Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal(new[] { "ShortTermGainLossTable", "RETranDetaCaptGain" }, StandIn.Names(result));
             Assert.Equal(new object[] { 90m }, StandIn.Column(result.Tables[0], "LTGain"));
             Assert.Equal(new object[] { 501 }, StandIn.Column(result.Tables[1], "TranID"));
             Assert.Equal("VMGold.dbo.spREShortLongTermGains_Wealth", Call(dataLib, "spREShortLongTerm").CommandText);
@@ -279,7 +279,7 @@ namespace VMGold.Tests
             DataSet result = new ELSSRedemptionsAvailableMaster(dataLib).ProcessReportData(StandIn.Params(
                 "membID", 12, "TransactionDate", "31-Mar-2024", "ShowPartialFolioNo", 1));
 
-            Assert.Equal(tables.Split(','), result.Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal(tables.Split(','), StandIn.Names(result));
             Assert.Equal(new object[] { 21.5m }, StandIn.Column(result.Tables[0], "AvgCost"));
             Assert.Equal(new object[] { 20m }, StandIn.Column(result.Tables["ELSSRedemptionsAvailableTable"], "Units"));
             Assert.Equal("EXECUTE VMGold.dbo.spAvailableRedemptionsGet_NEW 12,18,'31-Mar-2024',1",

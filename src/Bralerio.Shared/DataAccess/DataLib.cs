@@ -70,9 +70,7 @@ namespace Bralerio.Shared.DataAccess
 
         public IDbCommand CreateCommand()
         {
-            IDbCommand command = Factory.CreateCommand();
-            command.Connection = GetConnection();
-            return command;
+            return GetConnection().CreateCommand();
         }
 
         public IDbDataAdapter CreateDataAdapter()
@@ -95,15 +93,19 @@ namespace Bralerio.Shared.DataAccess
         /// </summary>
         public DataTable GetDataTable(IDbConnection connection, string commandText, string tableName)
         {
-            DataTable table = ExecuteDataset(connection, CommandType.Text, commandText, null).Tables[0];
-            table.DataSet.Tables.Remove(table);
+            DataTable table = FirstTable(connection, CommandType.Text, commandText);
             table.TableName = tableName;
             return table;
         }
 
         public DataTable GetDataTable(string commandText, CommandType commandType)
         {
-            DataTable table = ExecuteDataset(GetConnection(), commandType, commandText, null).Tables[0];
+            return FirstTable(GetConnection(), commandType, commandText);
+        }
+
+        private DataTable FirstTable(IDbConnection connection, CommandType commandType, string commandText)
+        {
+            DataTable table = ExecuteDataset(connection, commandType, commandText, null).Tables[0];
             table.DataSet.Tables.Remove(table);
             return table;
         }
@@ -111,9 +113,8 @@ namespace Bralerio.Shared.DataAccess
         private DataSet ExecuteDataset(IDbConnection connection, CommandType commandType, string commandText, IDataParameter[] commandParameters)
         {
             DataSet dataSet = new DataSet();
-            using (IDbCommand command = Factory.CreateCommand())
+            using (IDbCommand command = connection.CreateCommand())
             {
-                command.Connection = connection;
                 command.CommandType = commandType;
                 command.CommandText = commandText;
                 command.CommandTimeout = 0;
