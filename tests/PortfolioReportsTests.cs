@@ -101,17 +101,18 @@ namespace VMGold.Tests
         }
 
         [Theory]
-        [InlineData(true, false, true, "PortfolioSnapshot,ActiveSIPSummary")]
+        [InlineData(true, null, true, "PortfolioSnapshot,ActiveSIPSummary")]
         [InlineData(true, true, false, "Table1,PortfolioSnapshot")]
-        [InlineData(false, false, true, "Table1,ActiveSIPSummary")]
-        public void PortfolioSummaryNamesSnapshotAndSipSummaryTables(bool includeSummary, bool calledFromCRM, bool includeSIPSummary, string names)
+        [InlineData(true, false, false, "PortfolioSnapshot,Table2")]
+        [InlineData(false, null, true, "Table1,ActiveSIPSummary")]
+        public void PortfolioSummaryNamesSnapshotAndSipSummaryTables(bool includeSummary, bool? calledFromCRM, bool includeSIPSummary, string names)
         {
             DataLib dataLib = StandIn.NewDataLib();
             StandIn.Seed("spREPortfolioSummary", "Part", "holdings");
             StandIn.Seed("spREPortfolioSummary.2", "Part", "second");
             StandIn.Seed("spREPortfolioSummary.3", "Part", "third");
             ProcessParameters pp = SummaryParams("IncludeSummary", includeSummary, "IncludeSIPSummary", includeSIPSummary);
-            if (calledFromCRM) pp.Add("isCalledFromCRM", true);
+            if (calledFromCRM != null) pp.Add("isCalledFromCRM", calledFromCRM.Value);
 
             DataSet ds = new PortfolioSummaryMaster(dataLib).ProcessReportDataEx(pp, "GetPortfolioData");
 
@@ -197,7 +198,7 @@ namespace VMGold.Tests
             Assert.Equal("01-Apr-2023", call.Parameters["@startDate"]);
             Assert.Equal("31-Mar-2024", call.Parameters["@endDate"]);
             Assert.Equal(3, call.Parameters["@fundCateID"]);
-            Assert.Contains("NAVDATE <= '" + D(2023, 4, 1) + "'", NavInsert(dataLib, "TempStartPeriodNavData"));
+            Assert.Contains("NAVDATE <= '" + D(2023, 3, 31) + "'", NavInsert(dataLib, "TempStartPeriodNavData"));
             Assert.Contains("NAVDATE <= '" + D(2024, 3, 31) + "'", NavInsert(dataLib, "TempEndPeriodNavData"));
             Assert.Contains("NAVDATE <= '" + DateTime.Now.ToString("dd/MMM/yyyy") + "'", NavInsert(dataLib, "TempAsOnTodayNavData"));
             Assert.False(StandIn.Connection(dataLib).TempTables.Tables.Contains("TempNavUpToData"));

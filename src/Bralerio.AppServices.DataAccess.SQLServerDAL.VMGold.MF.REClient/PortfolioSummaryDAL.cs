@@ -468,7 +468,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 adapter.Fill(portfolioSummaryDataSet);
                 portfolioSummaryDataSet.DataSetName = "REPortfolioSummaryData";
                 portfolioSummaryDataSet.Tables[0].TableName = "portFolioSummaryDataTable";
-                if (processParameters.Item("IncludeSummary") != null && Convert.ToBoolean(processParameters.Item("IncludeSummary").Value) && processParameters.Item("isCalledFromCRM") != null && Convert.ToBoolean(processParameters.Item("IncludeSummary").Value))
+                if (processParameters.Item("IncludeSummary") != null && Convert.ToBoolean(processParameters.Item("IncludeSummary").Value) && processParameters.Item("isCalledFromCRM") != null && Convert.ToBoolean(processParameters.Item("isCalledFromCRM").Value))
                 {
                     portfolioSummaryDataSet.Tables[2].TableName = "PortfolioSnapshot";
                 }

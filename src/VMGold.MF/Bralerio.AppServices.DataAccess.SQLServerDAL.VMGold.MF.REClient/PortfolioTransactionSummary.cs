@@ -357,7 +357,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     DateTime tempDate = Convert.ToDateTime(startDate);
                     tempDate = tempDate.AddDays(-1);
                     navUpToDate = tempDate.ToString("dd/MMM/yyyy");
-                    gDALCommon.CreateTempNavUpToTable(gConnection, "TempStartPeriodNavData", callByMail, Convert.ToDateTime(startDate).ToString("dd/MMM/yyyy"));
+                    gDALCommon.CreateTempNavUpToTable(gConnection, "TempStartPeriodNavData", callByMail, navUpToDate);
                     gDALCommon.CreateTempNavUpToTable(gConnection, "TempEndPeriodNavData", callByMail, Convert.ToDateTime(endDate).ToString("dd/MMM/yyyy"));
                     gDALCommon.CreateTempNavUpToTable(gConnection, "TempAsOnTodayNavData", callByMail, DateTime.Now.ToString("dd/MMM/yyyy"));
 
