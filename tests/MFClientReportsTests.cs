@@ -353,8 +353,10 @@ namespace VMGold.Tests
 
             dal.CreateTempNAVTable(conn, "TempNavUpToData", 0, "28-Mar-2024", "", "", "", null, null, false);
             Assert.Contains("AS B ON A.FUNDID = B.FundId AND A.NAVDATE < B.NAVDATE", NavInsert(dataLib));
+            Assert.Contains("AND A.NAVDATE = B.NAVDATE LEFT JOIN(", NavInsert(dataLib)); // a fund with no earlier NAV stays
             dal.CreateTempNAVTable(conn, "TempNavUpToData", 0, "28-Mar-2024", "", "", "", null, null, false, "28-Mar-2024");
             Assert.Contains("AS B ON A.FUNDID = B.FundId AND A.CurrNAVDate < B.NAVDATE", NavInsert(dataLib));
+            Assert.Contains("AND A.CurrNAVDate = B.NAVDATE LEFT JOIN(", NavInsert(dataLib));
         }
 
         [Fact]

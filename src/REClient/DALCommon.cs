@@ -284,7 +284,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     "WHERE NAVDATE <= '" + navUpToDate + "'" +
                     "	GROUP BY FundId) AS B ON A.FUNDID = B.FundId " +
                     "AND A.NAVDATE = B.NAVDATE " +
-                    "INNER JOIN" +
+                    "LEFT JOIN" +
                     "(" +
                     "	SELECT A.FundID,A.NAVDATE,A.NAV " +
                     "FROM " + this.appDBName + "." + DBSettings.DBObjectOwner + ".UMNAV A" +
@@ -448,7 +448,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     " WHERE " + navDate + " <= '" + navUpToDate + "'" +
                     "	GROUP BY FundId) AS B ON A.FUNDID = B.FundId " +
                     "AND A." + navDate + " = B.NAVDATE " +
-                    "INNER JOIN" +
+                    "LEFT JOIN" +
                     "(" +
                     "	SELECT A.FundID,A." + navDate + ",A." + nav + " " +
                     "FROM " + this.appDBName + "." + DBSettings.DBObjectOwner + "." + navTable + " A" +
