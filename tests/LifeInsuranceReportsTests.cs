@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 using Bralerio.Shared.DataAccess;
 using SqlServerStandIn;
@@ -192,10 +194,11 @@ namespace VMGold.Tests
             Assert.Equal(new[] { "EXECUTE VMGold.dbo.spLifeInsuranceCRMGetSummaryChartData 4,0,'All','5,6,7'" }, Texts(dataLib, "spLifeInsuranceCRMGetSummaryChartData"));
         }
 
-        private static void SeedProductSheet(bool userCashFlow)
+        /// <summary>Seeds every procedure of the fact sheet; products are ProdID, ProdName, BrocName triples.</summary>
+        private static void SeedProductSheet(bool userCashFlow, params object[] products)
         {
             foreach (string procedure in new[] { "spREProductFactSheet", "spREProductCompetition" })
-                StandIn.Seed(procedure, "ProdID,ProdName", 11, "Jeevan Anand");
+                StandIn.Seed(procedure, "ProdID,ProdName,BrocName", products.Length > 0 ? products : new object[] { 11, "Jeevan Anand", null });
             foreach (string procedure in new[] { "spREProductPremiumMode", "spREProductCompetPremium", "spREProductRider", "spREProductCompetRider",
                 "spREProductMortalityCharge", "spREProductGroup", "spREProductFund", "spREProductAddiInfo", "spREProductPremAlloCharge", "spREProductAdminoCharge" })
                 StandIn.Seed(procedure, "ProdID,Item", 11, procedure.Substring(11));
@@ -255,6 +258,35 @@ namespace VMGold.Tests
             DataTable cashFlow = data.Tables["CashFlowData"];
             Assert.Equal(new[] { "Maturity", "Maturity" }, cashFlow.Rows.Cast<DataRow>().Select(r => r["CashFlowRuleName"]).ToArray());
             Assert.Equal(100f, cashFlow.Rows[1]["AmtExpePer"]);
+        }
+
+        [Fact]
+        public void ProductFactSheetDecryptsTheBrochuresItsProductsName()
+        {
+            DataLib dataLib = StandIn.NewDataLib();
+            SeedProductSheet(true, 11, "Jeevan Anand", "anand.pdf", 12, "Jeevan Labh", "labh.pdf", 13, "Term Plan", null);
+            string folder = Path.Combine(Path.GetTempPath(), "brochures-" + Guid.NewGuid().ToString("N"));
+            string brochures = Directory.CreateDirectory(Path.Combine(folder, "enc")).FullName + Path.DirectorySeparatorChar;
+            string decrypted = Directory.CreateDirectory(Path.Combine(folder, "dec")).FullName + Path.DirectorySeparatorChar;
+            // the brochures as the product encrypts them: its own Security class and the report's key
+            Type security = typeof(ProductFactSheetMI).Assembly.GetType("Bralerio.Shared.Security");
+            object key = typeof(ProductFactSheetMI).GetField("KEY", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (string name in new[] { "anand.pdf", "labh.pdf" })
+            {
+                File.WriteAllText(Path.Combine(folder, name), "%PDF brochure of " + name + new string('x', 1500));
+                security.GetMethod("EncryptFile256", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(Activator.CreateInstance(security, true), new[] { key, Path.Combine(folder, name), brochures + name });
+            }
+            File.WriteAllText(decrypted + "labh.pdf", "a stale copy that is longer than the brochure itself" + new string('y', 3000));
+
+            new ProductFactSheetMI(dataLib).ProcessReportData(StandIn.Params(
+                "TempInsurerTable", null, "TempProductTable", StandIn.Ids("LookUpID", 11, 12, 13),
+                "BrochurePath", brochures, "DecryptedPath", decrypted, "ReportType", (byte)1));
+
+            Assert.Equal(new[] { "anand.pdf", "labh.pdf" }, Directory.GetFiles(decrypted).Select(Path.GetFileName).OrderBy(n => n));
+            foreach (string name in new[] { "anand.pdf", "labh.pdf" })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(folder, name)), File.ReadAllBytes(decrypted + name));
+            Directory.Delete(folder, true);
         }
     }
 }

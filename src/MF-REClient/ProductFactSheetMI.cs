@@ -149,6 +149,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
 
                 dataSet.Tables.Add(cashFlowTable);
+                DecryptBrochureToView(fundFactSheetTable.Select("BrocName <> ''"), strBrocPath, strDeBrocPath);
 
                 return dataSet;
             }
