@@ -1,6 +1,10 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.SessionState;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
 using Bralerio.Shared.DataAccess;
 using Bralerio.Shared.Report;
@@ -121,6 +125,45 @@ namespace VMGold.Tests
             RecordedCommand call = ProcedureCall(dataLib, "spREPortfolioSummary");
             Assert.Equal(includeSummary, call.Parameters["@includeSummary"]);
             Assert.Equal(includeSIPSummary, call.Parameters["@includeSIPSummary"]);
+        }
+
+        /// <summary>Runs in an ASP.NET application domain, in a request whose session holds the page's common filter.</summary>
+        public class CommonFilterRunner : MarshalByRefObject
+        {
+            public string RunPortfolioSummary()
+            {
+                HttpContext context = new HttpContext(new SimpleWorkerRequest("/Report.aspx", "", TextWriter.Null));
+                SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", new SessionStateItemCollection(),
+                    new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+                HttpContext.Current = context;
+                DataTable scheme = StandIn.Ids("ID", 401, 402).Table, amc = StandIn.Ids("ID", 9).Table;
+                scheme.TableName = "Scheme";
+                amc.TableName = "AMC";
+                DataSet filter = new DataSet();
+                filter.Tables.AddRange(new[] { scheme, amc });
+                context.Session["CommonFilterDataSet"] = filter;
+                DataLib dataLib = StandIn.NewDataLib();
+                StandIn.Seed("spREPortfolioSummary", "FundName", "Alpha Equity");
+
+                new PortfolioSummaryMaster(dataLib).ProcessReportDataEx(SummaryParams(), "GetPortfolioData");
+
+                return string.Join(";", new[] { "TempScheme", "TempAMC" }.Select(t =>
+                    StandIn.Connection(dataLib).TempTables.Tables.Contains(t) ? string.Join(",", StandIn.TempIds(dataLib, t)) : "none"));
+            }
+        }
+
+        [Fact]
+        public void PortfolioSummaryMakesATempTableOfEachCommonFilterTable()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory, site = Path.Combine(bin, "site");
+            Directory.CreateDirectory(Path.Combine(site, "bin"));
+            File.Copy(Path.Combine(bin, "VMGold.Tests.dll.config"), Path.Combine(site, "web.config"), true);
+            foreach (string dll in Directory.GetFiles(bin, "*.dll"))
+                File.Copy(dll, Path.Combine(site, "bin", Path.GetFileName(dll)), true);
+
+            CommonFilterRunner runner = (CommonFilterRunner)ApplicationHost.CreateApplicationHost(typeof(CommonFilterRunner), "/", site);
+
+            Assert.Equal("401,402;9", runner.RunPortfolioSummary());
         }
 
         [Fact]

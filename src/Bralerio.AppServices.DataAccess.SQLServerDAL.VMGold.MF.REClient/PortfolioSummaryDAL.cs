@@ -305,7 +305,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 tblName = "Temp" + dt.TableName;
                                 commonlib.DropTempTable(connection, tblName);
-                                commonlib.CreateTempTable(connection, tblName, dt.AsDataView(), "ID");
+                                commonlib.CreateTempTable(connection, tblName, dt.DefaultView, "ID");
                             }
                         }
                     }

@@ -122,7 +122,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 tblName = "Temp" + tbl.TableName;
                                 commonLibrary.DropTempTable(dbConnection, tblName);
-                                commonLibrary.CreateTempTable(dbConnection, tblName, tbl.AsDataView(), "ID");
+                                commonLibrary.CreateTempTable(dbConnection, tblName, tbl.DefaultView, "ID");
                             }
                         }
                     }

@@ -112,7 +112,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 wTableNamesTmp = "Temp" + wTable.TableName;
                                 cl.DropTempTable(dbConnection, wTableNamesTmp);
-                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.AsDataView(), "ID");
+                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.DefaultView, "ID");
                             }
                         }
                     }
@@ -151,7 +151,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 wTableNamesTmp = "Temp" + wTable.TableName;
                                 cl.DropTempTable(dbConnection, wTableNamesTmp);
-                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.AsDataView(), "ID");
+                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.DefaultView, "ID");
                             }
                         }
                     }
@@ -285,7 +285,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 wTableNamesTmp = "Temp" + wTable.TableName;
                                 cl.DropTempTable(dbConnection, wTableNamesTmp);
-                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.AsDataView(), "ID");
+                                cl.CreateTempTable(dbConnection, wTableNamesTmp, wTable.DefaultView, "ID");
                             }
                         }
                     }

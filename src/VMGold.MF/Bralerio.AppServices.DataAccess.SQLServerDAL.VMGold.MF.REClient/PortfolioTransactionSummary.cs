@@ -212,7 +212,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 tempTableName = "Temp" + table.TableName;
                                 commonLib.DropTempTable(gConnection, tempTableName);
-                                commonLib.CreateTempTable(gConnection, tempTableName, table.AsDataView(), "ID");
+                                commonLib.CreateTempTable(gConnection, tempTableName, table.DefaultView, "ID");
                             }
                         }
                     }

@@ -607,7 +607,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 TempTableName = "Temp" + dt.TableName;
                                 cmn.DropTempTable(lconnection, TempTableName);
-                                cmn.CreateTempTable(lconnection, TempTableName, dt.AsDataView(), "ID");
+                                cmn.CreateTempTable(lconnection, TempTableName, dt.DefaultView, "ID");
                             }
                         }
 

@@ -66,7 +66,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 {
                                     _tableName = "Temp" + dt1.TableName;
                                     objComLib.DropTempTable(icon, _tableName);
-                                    objComLib.CreateTempTable(icon, _tableName, dt1.AsDataView(), "ID");
+                                    objComLib.CreateTempTable(icon, _tableName, dt1.DefaultView, "ID");
                                 }
                             }
                         }

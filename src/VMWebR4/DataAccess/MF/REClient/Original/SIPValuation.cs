@@ -188,7 +188,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 							{
 								strTableName = "Temp" + table.TableName;
 								objCommonLib.DropTempTable(gConnection, strTableName);
-								objCommonLib.CreateTempTable(gConnection, strTableName, table.AsDataView(), "ID");
+								objCommonLib.CreateTempTable(gConnection, strTableName, table.DefaultView, "ID");
 							}
 						}
 					}

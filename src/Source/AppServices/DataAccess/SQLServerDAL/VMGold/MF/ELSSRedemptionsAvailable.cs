@@ -79,7 +79,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                             {
                                 tblName = "Temp" + dt.TableName;
                                 commonForAvgCost.DropTempTable(conn, tblName);
-                                commonForAvgCost.CreateTempTable(conn, tblName, dt.AsDataView(), "ID");
+                                commonForAvgCost.CreateTempTable(conn, tblName, dt.DefaultView, "ID");
                             }
 
                         }
