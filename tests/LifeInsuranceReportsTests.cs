@@ -270,12 +270,13 @@ namespace VMGold.Tests
             string decrypted = Directory.CreateDirectory(Path.Combine(folder, "dec")).FullName + Path.DirectorySeparatorChar;
             // the brochures as the product encrypts them: its own Security class and the report's key
             Type security = typeof(ProductFactSheetMI).Assembly.GetType("Bralerio.Shared.Security");
+            MethodInfo encrypt = security.GetMethod("EncryptFile256", BindingFlags.NonPublic | BindingFlags.Instance);
             object key = typeof(ProductFactSheetMI).GetField("KEY", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            foreach (string name in new[] { "anand.pdf", "labh.pdf" })
+            string[] names = { "anand.pdf", "labh.pdf" };
+            foreach (string name in names)
             {
                 File.WriteAllText(Path.Combine(folder, name), "%PDF brochure of " + name + new string('x', 1500));
-                security.GetMethod("EncryptFile256", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(Activator.CreateInstance(security, true), new[] { key, Path.Combine(folder, name), brochures + name });
+                encrypt.Invoke(Activator.CreateInstance(security, true), new[] { key, Path.Combine(folder, name), brochures + name });
             }
             File.WriteAllText(decrypted + "labh.pdf", "a stale copy that is longer than the brochure itself" + new string('y', 3000));
 
@@ -283,8 +284,8 @@ namespace VMGold.Tests
                 "TempInsurerTable", null, "TempProductTable", StandIn.Ids("LookUpID", 11, 12, 13),
                 "BrochurePath", brochures, "DecryptedPath", decrypted, "ReportType", (byte)1));
 
-            Assert.Equal(new[] { "anand.pdf", "labh.pdf" }, Directory.GetFiles(decrypted).Select(Path.GetFileName).OrderBy(n => n));
-            foreach (string name in new[] { "anand.pdf", "labh.pdf" })
+            Assert.Equal(names, Directory.GetFiles(decrypted).Select(Path.GetFileName).OrderBy(n => n));
+            foreach (string name in names)
                 Assert.Equal(File.ReadAllBytes(Path.Combine(folder, name)), File.ReadAllBytes(decrypted + name));
             Directory.Delete(folder, true);
         }
