@@ -50,8 +50,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 tempSalesChannelDataView = (DataView)processParameters.Item("TempSaleChnlTable").Value;
                 tempInsurerDataView = (DataView)processParameters.Item("TempInsurerTable").Value;
                 tempPolicyHolderDataView = (DataView)processParameters.Item("TempPolicyHolderTable").Value;
-                startDate = ((object)(processParameters.Item("FromDate").Value)).ToString();
-                endDate = ((object)(processParameters.Item("ToDate").Value)).ToString();
+                startDate = processParameters.Item("FromDate").Value.ToString();
+                endDate = processParameters.Item("ToDate").Value.ToString();
                 if (tempAgencyDV != null && tempAgencyDV.Count != 0)
                 {
                     tempAgencyTableName = commonLibSQLDAL.CreateTempTable(dbConnection, "TempAgencyTable", tempAgencyDV, "LookUpID");
@@ -108,13 +108,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 
                 resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREFundLedger '" + tempAgencyTableName +"','" + TempSaleChnlBranchTableName +"','" + customerIdTblName +"','" + tempCustomerTblName +"','" + tempInsurerTblName +"','" + tempPolicyTable +"','" + startDate.Replace("'", "''") +"','" + endDate.Replace("'", "''") +"'";
-                resultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "REFundLedgerTable");
+                resultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "REFundLedgerTable");
                 resultData = new DataSet("InsuUlipFundLedgerDataSet");
 
                 resultData.Tables.Add(resultSet);
 
                 resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREUniqueFundIDGet '" + tempPolicyTable + "'";
-                DataTable uniqueFundResultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "UniqueFundIDData");
+                DataTable uniqueFundResultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "UniqueFundIDData");
 
                 if (uniqueFundResultSet.DefaultView.Count > 0)
                 {
@@ -126,9 +126,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     commonLibSQLDAL.DropTempTable(dbConnection, "TempFundIdTable");
                 }
 
-                resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRENavHistData '" + (object)uniqueFundIdTable + "'";
+                resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRENavHistData '" + uniqueFundIdTable + "'";
 
-                DataTable resultSet2 = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "RENavHistData");
+                DataTable resultSet2 = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "RENavHistData");
                 resultData.Tables.Add(resultSet2);
 
                 return resultData;

@@ -60,7 +60,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 cnn =  datalib.GetConnection();
                 grouID = Convert.ToInt32(processParameters.Item("GrouID").Value);
                 SQLString = "EXECUTE " + DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLIDigitalHandbook " + grouID.ToString();
-                S = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString.ToString());
+                S = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString);
             }
             catch (System.Data.SqlClient.SqlException S1)
             {

@@ -63,24 +63,24 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuranceCRMCashFlowData "
                 + GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "','" + band + "','" + startDate.Replace("'", "''") + "','" + endDate.Replace("'", "''") + "'";
-                dsCashFlowChartData = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString.ToString());
+                dsCashFlowChartData = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString);
                 dsCashFlowChartData.Tables[0].TableName = "CashFlowDetails"; //Get Header details 
                 dsCashFlowChartData.Tables[1].TableName = "CashFlowDetailsData"; //Get cashflow data values
 
                 SQLString = "EXECUTE " + Bralerio.Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRECRMLifeInsurencePortFolioData " +
                     GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "'";
-                dtCashFlowSetupUp = datalib.GetDataTable(cnn, SQLString.ToString(), "OutputData");
+                dtCashFlowSetupUp = datalib.GetDataTable(cnn, SQLString, "OutputData");
                 dsCashFlowChartData.Tables.Add(dtCashFlowSetupUp);
                 if (GetSummary)
                 {
                     SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuranceCRMGetCashFlowSummary "
                     + GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "','" + band + "'";
-                    dtCashFlowSummary = datalib.GetDataTable(cnn, SQLString.ToString(), "CashFlowSummary");
+                    dtCashFlowSummary = datalib.GetDataTable(cnn, SQLString, "CashFlowSummary");
                     dsCashFlowChartData.Tables.Add(GenerateSummaryData_New(dtCashFlowSummary));
 
                     SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuranceCRMGetSummaryChartData "
                     + GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "','" + band + "'";
-                    dtCashFlowSummary = datalib.GetDataTable(cnn, SQLString.ToString(), "CFSummary");
+                    dtCashFlowSummary = datalib.GetDataTable(cnn, SQLString, "CFSummary");
                     dsCashFlowChartData.Tables.Add(GenerateSummaryChart_New(dtCashFlowSummary));
                 }
             }
@@ -116,7 +116,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     foreach (DataRow eachcashflowRow in CashFlowSummary.Rows)
                     {
-                        List<DataRow> cashflowRows = CashFlowSummary.AsEnumerable().Where(p => p.Field<int>(grpIDcol) == Convert.ToInt32(eachcashflowRow.Field<int>(grpIDcol))).ToList();
+                        List<DataRow> cashflowRows = CashFlowSummary.AsEnumerable().Where(p => p.Field<int>(grpIDcol) == eachcashflowRow.Field<int>(grpIDcol)).ToList();
                         if (CurrentGrpID == eachcashflowRow[grpIDcol].ToString())
                         { continue; }
                         else
@@ -159,7 +159,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     foreach (DataRow eachcashflowRow in CFSummary.Rows)
                     {
-                        List<DataRow> cashflowRows = CFSummary.AsEnumerable().Where(p => p.Field<int>(GrouidCol) == Convert.ToInt32(eachcashflowRow.Field<int>(GrouidCol))).ToList();
+                        List<DataRow> cashflowRows = CFSummary.AsEnumerable().Where(p => p.Field<int>(GrouidCol) == eachcashflowRow.Field<int>(GrouidCol)).ToList();
                         if (CurrentGrpID == eachcashflowRow[GrouidCol].ToString())
                         { continue; }
                         else
@@ -175,7 +175,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 if (dv.Count == 0)
                                 {
                                     torecord[GrouidCol] = eachcashflowRow[GrouidCol].ToString();
-                                    torecord["BandNo"] = Convert.ToInt32(bandIndex);
+                                    torecord["BandNo"] = bandIndex;
                                     torecord["Band"] = bandIndex==1?Convert.ToString("FY1 " + GetCurrentFinancialYear(0, 0)):
                                                        bandIndex==2?Convert.ToString("FY2 " + GetCurrentFinancialYear(1, 1)):
                                                        bandIndex==3?Convert.ToString("FY3 " + GetCurrentFinancialYear(2, 2)):
@@ -202,9 +202,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             int CurrentYear = DateTime.Today.Year;
             int PreviousYear = DateTime.Today.Year - 1;
             int NextYear = DateTime.Today.Year + 1;
-            int PreYear = Convert.ToInt32(PreviousYear);
-            int NexYear = Convert.ToInt32(NextYear);
-            int CurYear = Convert.ToInt32(CurrentYear);
+            int PreYear = PreviousYear;
+            int NexYear = NextYear;
+            int CurYear = CurrentYear;
             string FinYr = null;
 
             if (DateTime.Today.Month > 3)

@@ -38,7 +38,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 pageNum = Convert.ToInt32(processParameters.Item("PageNumber").Value);
                 SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuCRM "
                 + By.ToString() + ",'" + searchCont.Replace("'", "''") + "'," + pageSize.ToString() + "," + pageNum.ToString();
-                dtCRMdetails = datalib.GetDataTable(cnn, SQLString.ToString(), "CRMData");
+                dtCRMdetails = datalib.GetDataTable(cnn, SQLString, "CRMData");
 
                 //CLIENT DETAILS
                 dsCRMData = new DataSet("RECRMDataSet");

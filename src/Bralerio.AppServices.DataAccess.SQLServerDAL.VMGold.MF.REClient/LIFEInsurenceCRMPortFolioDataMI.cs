@@ -46,7 +46,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                  SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRECRMLifeInsurencePortFolioData "
                     + GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "','" + CallFrom.Replace("'", "''") + "','" + Lkptype.Replace("'", "''") +"','" + polStatus.Replace("'", "''") + "'";
-                 dtPortFolioDetails = datalib.GetDataTable(cnn, SQLString.ToString(), "OutputData");
+                 dtPortFolioDetails = datalib.GetDataTable(cnn, SQLString, "OutputData");
 
                 dsPortFolioCRMData = new DataSet("RECRMDataSet");
                 dsPortFolioCRMData.Tables.Add(dtPortFolioDetails);

@@ -47,7 +47,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     bandCnd = bandCnd + ",4";
                 SQLString = "EXECUTE " + Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuranceCRMPremiumCalenderData "
                   + GroupId.ToString() + "," + CaseId.ToString() + ",'" + FilterBy.Replace("'", "''") + "','" + prmCalStrDate.Replace("'", "''") + "','" + prmCalEndDate.Replace("'", "''") + "','" + bandCnd + "'";
-                dsPremCalendarData = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString.ToString());
+                dsPremCalendarData = datalib.ExecuteDataset(cnn, CommandType.Text, SQLString);
 
                 dsPremCalendarData.DataSetName = "REpremCalenDataSet";
                 if (dsPremCalendarData != null)//if dataset is not equal to null rename tables

@@ -54,7 +54,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 tempCustomerDataView = (DataView)processParameters.Item("TempCustomerTable").Value;
                 tempBranchDataView = (DataView)processParameters.Item("TempBranchesTable").Value;
                 tempSubBrokerDataView = (DataView)processParameters.Item("TempSubBrokerTable").Value;
-                orderBy = ((Object)(processParameters.Item("OrderBy").Value)).ToString();
+                orderBy = processParameters.Item("OrderBy").Value.ToString();
               
                 if (tempCustomerDataView != null && tempCustomerDataView.Count != 0)
                 {

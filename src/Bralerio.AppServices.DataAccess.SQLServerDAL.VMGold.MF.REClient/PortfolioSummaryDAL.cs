@@ -212,7 +212,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 if (boolCallByMail)
                 {
-                    TranDateUpTo = ((Object)(processParameters.Item("TranDateUpTo").Value)).ToString();
+                    TranDateUpTo = processParameters.Item("TranDateUpTo").Value.ToString();
                 }
                 else
                 {
@@ -324,7 +324,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     TranDateUpTo = "1/2/1900";
                     parameters[1].Value = TranDateUpTo;
                 }
-                if ((object)processParameters.Item("LatestNAVDate") != null)
+                if (processParameters.Item("LatestNAVDate") != null)
                 {
                     LatestNAVForAvLocComm = Convert.ToDateTime(processParameters.Item("LatestNAVDate").Value).ToString("dd/MMM/yyyy");
                 }
@@ -523,7 +523,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 if (adapter != null)
                 {
                     adapter = null;
-                    adapter = null;
                 }
               }
         }
@@ -567,9 +566,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     connection = dataLibrary.GetConnection();
                 }
 
-                FolioID = Convert.ToInt32(((Object)(processParameters.Item("FolioID").Value)).ToString());
-                FundID = Convert.ToInt32(((Object)(processParameters.Item("FundID").Value)).ToString());
-                AMCID = Convert.ToInt32(((Object)(processParameters.Item("AMCID").Value)).ToString());
+                FolioID = Convert.ToInt32(processParameters.Item("FolioID").Value.ToString());
+                FundID = Convert.ToInt32(processParameters.Item("FundID").Value.ToString());
+                AMCID = Convert.ToInt32(processParameters.Item("AMCID").Value.ToString());
 
 
 

@@ -257,7 +257,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 commonLibrary = new CommonLib(dataLibrary);
                 dbConnection = dataLibrary.GetConnection();
                 
-                folioId = Convert.ToInt32(((object)processParameters.Item("FolioID").Value).ToString());
+                folioId = Convert.ToInt32(processParameters.Item("FolioID").Value.ToString());
 
                 strSQL = "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREShortLongTermInwards " + folioId.ToString();
 
@@ -304,8 +304,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 commonLibrary = new CommonLib(dataLibrary);
                 dbConnection = dataLibrary.GetConnection();
 
-                fundId = Convert.ToInt32(((object)processParameters.Item("FundID").Value).ToString());
-                dayDiff = Convert.ToInt32(((object)processParameters.Item("DayDiff").Value).ToString());
+                fundId = Convert.ToInt32(processParameters.Item("FundID").Value.ToString());
+                dayDiff = Convert.ToInt32(processParameters.Item("DayDiff").Value.ToString());
                 redeemDate = Convert.ToDateTime(processParameters.Item("RedeemDate").Value).ToString("dd/MMM/yyyy");
                 oldFundID = (processParameters.Item("OldFundID").Value == null) ? (0) : Convert.ToInt32(processParameters.Item("OldFundID").Value);
 

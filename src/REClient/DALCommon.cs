@@ -77,7 +77,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 cmd.CommandType = CommandType.Text;
 
                 sql = "EXECUTE " + this.appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" +
-                    newTableName.ToString() + "'";
+                    newTableName + "'";
 
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
@@ -214,7 +214,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 toDate = toDate.Replace("'", "''");
 
                 sql = "EXECUTE " + this.appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" +
-                    newTableName.ToString() + "'";
+                    newTableName + "'";
 
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();
@@ -378,7 +378,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 toDate = toDate.Replace("'", "''");
 
                 sql = "EXECUTE " + this.appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" +
-                    newTableName.ToString() + "'";
+                    newTableName + "'";
 
                 cmd.CommandText = sql;
                 cmd.ExecuteNonQuery();

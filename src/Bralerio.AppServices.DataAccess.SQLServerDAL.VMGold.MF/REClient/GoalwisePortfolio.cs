@@ -77,7 +77,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (processParameters.Item("TranDateUpTo") != null)
                 {
-                    asOnDate = ((object)(processParameters.Item("TranDateUpTo").Value)).ToString();
+                    asOnDate = processParameters.Item("TranDateUpTo").Value.ToString();
                 }
                 else
                 {
@@ -85,7 +85,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 if (processParameters.Item("NavDateUpTo").Value != null)
                 {
-                    navDate = ((object)(processParameters.Item("NavDateUpTo").Value)).ToString();
+                    navDate = processParameters.Item("NavDateUpTo").Value.ToString();
                 }
                 else
                 {
@@ -162,8 +162,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 dbQuery = "EXECUTE " + appDBName + "." + DBSettings.DBObjectOwner + ".spREPortfolioSummaryGoalMappedInvest " + callByMail + ", '" + (Convert.ToDateTime(asOnDate)).ToString("dd/MMM/yyyy") + "',"
                                             + (string.IsNullOrEmpty(navDate) != true ? "'" + Convert.ToDateTime(navDate).ToString("dd/MMM/yyyy") + "'," : "NULL,")
                                             + showPartialFolioNo.ToString() + ","
-                                            + Convert.ToBoolean((object)processParameters.Item("IsNotRedeemed").Value).ToString() + ","
-                                            + Convert.ToBoolean((object)processParameters.Item("ignoreRedeemedUnits").Value).ToString() + ",1";
+                                            + Convert.ToBoolean(processParameters.Item("IsNotRedeemed").Value).ToString() + ","
+                                            + Convert.ToBoolean(processParameters.Item("ignoreRedeemedUnits").Value).ToString() + ",1";
                 resultData = dataLibrary.ExecuteDataset(CommandType.Text, dbQuery);
                 resultData.DataSetName = "GoalwisePortfolioDataSet";
                 resultData.Tables[0].TableName = "GoalwisePortfolioData";
@@ -193,7 +193,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (dbDataAdap != null)
                 {
-                    dbDataAdap = null;
                     dbDataAdap = null;
                 }
 
@@ -250,7 +249,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (processParameters.Item("TranDateUpTo") != null)
                 {
-                    asOnDate = ((object)(processParameters.Item("TranDateUpTo").Value)).ToString();
+                    asOnDate = processParameters.Item("TranDateUpTo").Value.ToString();
                 }
                 else
                 {
@@ -258,7 +257,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
                 if (processParameters.Item("NavDateUpTo").Value != null)
                 {
-                    navDate = ((object)(processParameters.Item("NavDateUpTo").Value)).ToString();
+                    navDate = processParameters.Item("NavDateUpTo").Value.ToString();
                 }
                 else
                 {
@@ -317,8 +316,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                     + (Convert.ToDateTime(asOnDate)).ToString("dd/MMM/yyyy") + "',"
                                     + (string.IsNullOrEmpty(navDate) != true ? "'" + Convert.ToDateTime(navDate).ToString("dd/MMM/yyyy") + "'," : "NULL,")
                                     + showPartialFolioNo.ToString() + ","
-                                    + Convert.ToBoolean((object)processParameters.Item("IsNotRedeemed").Value).ToString() + ","
-                                    + Convert.ToBoolean((object)processParameters.Item("ignoreRedeemedUnits").Value).ToString() + ",1";
+                                    + Convert.ToBoolean(processParameters.Item("IsNotRedeemed").Value).ToString() + ","
+                                    + Convert.ToBoolean(processParameters.Item("ignoreRedeemedUnits").Value).ToString() + ",1";
                 resultData = dataLibrary.ExecuteDataset(CommandType.Text, dbQuery);
                 resultData.DataSetName = "GoalwisePortfolioDataSet";
                 resultData.Tables[0].TableName = "GoalwisePortfolioData";
@@ -348,7 +347,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (dbDataAdap != null)
                 {
-                    dbDataAdap = null;
                     dbDataAdap = null;
                 }
 

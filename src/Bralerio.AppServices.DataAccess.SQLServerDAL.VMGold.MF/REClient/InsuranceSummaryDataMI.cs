@@ -42,7 +42,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 // Execute stored procedure 
                 dbQuery = "EXECUTE " + DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spGetInsuranceSummary " + GroupID.ToString() + "," + LCHKey.ToString();
-                resultData = datalib.ExecuteDataset(dbConnection, CommandType.Text, dbQuery.ToString());
+                resultData = datalib.ExecuteDataset(dbConnection, CommandType.Text, dbQuery);
                 resultData.DataSetName = "ReInsuranceSummaryDataset";
                 if (resultData != null)
                 {

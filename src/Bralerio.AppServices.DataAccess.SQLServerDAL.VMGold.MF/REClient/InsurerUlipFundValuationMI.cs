@@ -99,19 +99,19 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 }
 
 
-                resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREFundValuation '" + (object)agencyTableName + "','" + salesChannelBranchTable + "','" + salesChannelTableName + "','" + groupTableName + "','" + customerIdTable + "','" + insurerTableName + "'";
-                resultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "REFundValCustomerData");
+                resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREFundValuation '" + agencyTableName + "','" + salesChannelBranchTable + "','" + salesChannelTableName + "','" + groupTableName + "','" + customerIdTable + "','" + insurerTableName + "'";
+                resultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "REFundValCustomerData");
                 resultData = new DataSet("FundValuationDataSet");
                 resultData.Tables.Add(resultSet);
 
                 policyTableName = commonLibSQLDAL.CreateTempTable(dbConnection, "TempPolicyTable", resultSet.DefaultView, "PoliKey");
                 resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREFundValuationData '" + policyTableName + "'";
-                resultSet1 = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "REFundValuationData");
+                resultSet1 = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "REFundValuationData");
                 resultData.Tables.Add(resultSet1);
                 if (resultSet1.Rows.Count > 0)
                 {
                     resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spREUniqueFundIDGet '" + policyTableName + "'";
-                    uniqueFundResultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "UniqueFundIDData");
+                    uniqueFundResultSet = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "UniqueFundIDData");
 
                     if (uniqueFundResultSet.DefaultView.Count > 0)
                     {
@@ -121,8 +121,8 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     {
                         commonLibSQLDAL.DropTempTable(dbConnection, "TempFundIdTable");
                     }
-                    resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRENavHistData '" + (object)uniqueFundIdTable + "'";
-                    DataTable resultSet2 = dataLib.GetDataTable(dbConnection, resultsSQLQuery.ToString(), "RENavHistData");
+                    resultsSQLQuery = "EXECUTE " + DBSettings.AppDBName(dataLib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spRENavHistData '" + uniqueFundIdTable + "'";
+                    DataTable resultSet2 = dataLib.GetDataTable(dbConnection, resultsSQLQuery, "RENavHistData");
                     resultData.Tables.Add(resultSet2);
                 }
 

@@ -157,7 +157,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 					+ "','" + lsTransactionStatusIN
 					+ "'," +  intFYear.ToString();
 
-				lstrPremCalenLists = datalib.GetDataTable(lcoConn,lsStoreSchemeName.ToString(),"PremCalenData");
+				lstrPremCalenLists = datalib.GetDataTable(lcoConn,lsStoreSchemeName,"PremCalenData");
 
 				dsPremCalenData = new DataSet("REpremCalenDataSet");
 				dsPremCalenData.Tables.Add(lstrPremCalenLists);

@@ -452,7 +452,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 if (slqAdapter != null)
                 {
                     slqAdapter = null;
-                    slqAdapter = null;
                 }
             }
         }

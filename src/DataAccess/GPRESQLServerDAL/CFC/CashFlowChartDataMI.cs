@@ -98,20 +98,20 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     EndDate = Convert.ToDateTime(EndDate).ToString("dd/MMM/yyyy");
                 }
                 strSql = "EXECUTE " +Bralerio.Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse)+ "." +Bralerio.Shared.VMGold.DBSettings.DBObjectOwner+ ".spRECashFlowChartData '" + tempTabAgency + "','" + tempTableSCBranch + "','" + tempTableSalesChannel + "','" + tempTabCustomerGroup + "','" + tempTabPolicyHolder + "','" + tempTableInsurer + "','" + StartDate.Replace("'", "''") + "','" + EndDate.Replace("'", "''") + "','" + strCFCSearch + "'," + showCurrentFinYrSumOnly.ToString() + "";
-                dataTable = datalib.GetDataTable(connection, strSql.ToString(), "CashFlowDetails");
+                dataTable = datalib.GetDataTable(connection, strSql, "CashFlowDetails");
                 dataSet = new DataSet("RECashFlowChartDataSet");
                 dataSet.Tables.Add(dataTable);
 
                 strSql = "EXECUTE " +Bralerio.Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse)+ "." +Bralerio.Shared.VMGold.DBSettings.DBObjectOwner+ ".spLifeInsurencePortFolioData '" + tempTabAgency + "','" + tempTableSCBranch + "','" + tempTabCustomerGroup + "','" + tempTabPolicyHolder + "','" + tempTableInsurer + "','" + strCFCSearch + "'";
-                dataTable = datalib.GetDataTable(connection, strSql.ToString(), "OutputData");
+                dataTable = datalib.GetDataTable(connection, strSql, "OutputData");
                 dataSet.Tables.Add(dataTable);
                 if (showCurrentFinYrSumOnly)
                 {
                     strSql = "EXECUTE " + Bralerio.Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".SpGetCashFlowSummary '" + tempTabAgency + "','" + tempTableSCBranch + "','" + tempTableSalesChannel + "','" + tempTabCustomerGroup + "','" + tempTabPolicyHolder + "','" + tempTableInsurer + "','" + strCFCSearch + "'";
-                    dataTable = datalib.GetDataTable(connection, strSql.ToString(), "CashFlowSummary");
+                    dataTable = datalib.GetDataTable(connection, strSql, "CashFlowSummary");
                     dataSet.Tables.Add(GenerateSummaryData_New(dataTable));
                     strSql = "EXECUTE " + Bralerio.Shared.VMGold.DBSettings.AppDBName(datalib.DBInUse) + "." + Bralerio.Shared.VMGold.DBSettings.DBObjectOwner + ".SpGetSummaryChartData '" + tempTabAgency + "','" + tempTableSCBranch + "','" + tempTableSalesChannel + "','" + tempTabCustomerGroup + "','" + tempTabPolicyHolder + "','" + tempTableInsurer + "','" + strCFCSearch + "'";
-                    dataTable = datalib.GetDataTable(connection, strSql.ToString(), "CFSummary");
+                    dataTable = datalib.GetDataTable(connection, strSql, "CFSummary");
                     dataSet.Tables.Add(GenerateSummaryChart_New(dataTable));
                 }
             }
@@ -150,7 +150,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     foreach (DataRow eachcashflowRow in CashFlowSummary.Rows)
                     {
-                        List<DataRow> filteredcashflowRows = CashFlowSummary.AsEnumerable().Where(p => p.Field<int>(columnName) == Convert.ToInt32(eachcashflowRow.Field<int>(columnName))).ToList();
+                        List<DataRow> filteredcashflowRows = CashFlowSummary.AsEnumerable().Where(p => p.Field<int>(columnName) == eachcashflowRow.Field<int>(columnName)).ToList();
 
                         if (preGroupName == eachcashflowRow[columnName].ToString())
                         {
@@ -195,7 +195,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 {
                     foreach (DataRow eachcashflowRow in CFSummary.Rows)
                     {
-                        List<DataRow> filteredcashflowRows = CFSummary.AsEnumerable().Where(p => p.Field<int>(GrouidCol) == Convert.ToInt32(eachcashflowRow.Field<int>(GrouidCol))).ToList();
+                        List<DataRow> filteredcashflowRows = CFSummary.AsEnumerable().Where(p => p.Field<int>(GrouidCol) == eachcashflowRow.Field<int>(GrouidCol)).ToList();
 
                         if (preGroupName == eachcashflowRow[GrouidCol].ToString())
                         {
@@ -215,7 +215,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                                 if (dvCFSummary.Count == 0)
                                 {
                                     drNew[GrouidCol] = eachcashflowRow[GrouidCol].ToString();
-                                    drNew["BandNo"] = Convert.ToInt32(i);
+                                    drNew["BandNo"] = i;
                                     drNew["Band"] = string.Format("{0}", i == 1 ? "FY1 " + GetCurrentFinancialYear(0, 0, false) : i == 2 ? "FY2 " + GetCurrentFinancialYear(1, 1, false) : i == 3 ? "FY3 " + GetCurrentFinancialYear(2, 2, false) : i == 4 ? "3 to 5 Years " + GetCurrentFinancialYear(3, 4, false) : i == 5 ? "5 to 10 Years " + GetCurrentFinancialYear(5, 9, false) : Convert.ToString("Above 10 Years " + GetCurrentFinancialYear(10, 0, true)));
                                     drNew["Amount"] = 0;
                                     ReturnTable.Rows.Add(drNew);
@@ -238,9 +238,9 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             int CurrentYear = DateTime.Today.Year;
             int PreviousYear = DateTime.Today.Year - 1;
             int NextYear = DateTime.Today.Year + 1;
-            int PreYear = Convert.ToInt32(PreviousYear);
-            int NexYear = Convert.ToInt32(NextYear);
-            int CurYear = Convert.ToInt32(CurrentYear);
+            int PreYear = PreviousYear;
+            int NexYear = NextYear;
+            int CurYear = CurrentYear;
             string FinYear = null;
             if (DateTime.Today.Month > 3)
             {

@@ -114,7 +114,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                 dataSet = new DataSet("RECashFlowDueDataSet");
                 strSql = "EXECUTE " + DBSettings.AppDBName(dataLibrary.DBInUse) + "." + DBSettings.DBObjectOwner + ".GetCashFlowData '" + tempTabAgency + "','" + tempTableSCBranch + "','" + tempTableSalesChannel + "','" + tempTabCustomerGroup + "','" + tempTabPolicyHolder + "','" + tempTableInsurer + "','" + PolicyNo + "','" + strCFCSearch + "','" + StartDate + "','" + EndDate + "','" + Pageindex.ToString() + "','" + Pagesize.ToString() + "'," + "'" + (ss_qbeConditionCol ?? string.Empty).Replace("'", "''") + "'";
 
-                dataSet = dataLibrary.ExecuteDataset(connection, CommandType.Text, strSql.ToString());
+                dataSet = dataLibrary.ExecuteDataset(connection, CommandType.Text, strSql);
                 dataSet.Tables[0].TableName = "RECashFlowDueData";
             }
             catch (SqlException sqlexp)

@@ -53,7 +53,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MI
                     LID = "5,6,7,8";
                 sql = "EXECUTE " +DBSettings.AppDBName(datalib.DBInUse) + "." + DBSettings.DBObjectOwner + ".spLifeInsuranceCRMCashFlowData " + customerID.ToString() + "," + memberID.ToString() + ",'" + status.Replace("'", "''") + "','" + LID + "'";
 
-                policyCurrentStatusDt = datalib.GetDataTable(connection,sql.ToString(),"PolicyStatusData");
+                policyCurrentStatusDt = datalib.GetDataTable(connection,sql,"PolicyStatusData");
                 policyCurrentStatusData = new DataSet("REPolicyStatusDataSet");
                 policyCurrentStatusData.Tables.Add(policyCurrentStatusDt);
             }

@@ -107,7 +107,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 				if(dataAdapter!=null)
 				{
 					dataAdapter=null;
-					dataAdapter=null;
 				}
 			}
 		}

@@ -269,7 +269,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 				if (dataAdapter != null)
 				{
 					dataAdapter = null;
-					dataAdapter = null;
 				}
 			}
 		}

@@ -166,32 +166,32 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 				}
 
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREComprehensiveChartData '" +TempAgencyName + "','" +TempSaleChnlName+ "','" +TempBranchName+"','" +TempCustomerGroup+ "','" +TempCustomerIDName+ "','"+ TempInsurerName+"','" +PolicyStatus+"'" ;  
-				dataTable= datalib.GetDataTable(connection,sql.ToString (),"outputData");
+				dataTable= datalib.GetDataTable(connection,sql,"outputData");
 				ds=new DataSet ("RECompreChartDataSet");
 				ds.Tables.Add(dataTable);
 
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREComprehensiveChartCashFlowData '" +TempAgencyName + "','" +TempSaleChnlName+ "','" +TempBranchName+"','" +TempCustomerGroup+ "','" +TempCustomerIDName+ "','"+ TempInsurerName+"','" +PolicyStatus+"','"+CashFlowDate+"'" ;  
-				dataTable= datalib.GetDataTable(connection,sql.ToString (),"CashFlowData");
+				dataTable= datalib.GetDataTable(connection,sql,"CashFlowData");
 				ds.Tables.Add(dataTable);
 
 				//Shows all the Riders in Tabular format
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREComprehensiveChartRiderDetails '" +TempAgencyName + "','" +TempSaleChnlName+ "','" +TempBranchName+"','" +TempCustomerGroup+ "','" +TempCustomerIDName+ "','"+ TempInsurerName+"','" +PolicyStatus+"'" ;  
-				RiderDataTable= datalib.GetDataTable(connection,sql.ToString (),"RiderDetails");
+				RiderDataTable= datalib.GetDataTable(connection,sql,"RiderDetails");
 				ds.Tables.Add(RiderDataTable);
 			
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREComprehensiveChartPremCalData '" +TempAgencyName + "','" +TempSaleChnlName+ "','" +TempBranchName+"','" +TempCustomerGroup+ "','" +TempCustomerIDName+ "','"+ TempInsurerName+"','" +PolicyStatus+"','"+CallFrom+"','"+StartDate+"','"+EndDate+"'" ;  
-				PremCalendarDataTable= datalib.GetDataTable(connection,sql.ToString (),"PremiumCalendarData");
+				PremCalendarDataTable= datalib.GetDataTable(connection,sql,"PremiumCalendarData");
 				ds.Tables.Add(PremCalendarDataTable);
 
 
 				/////Report 5 Fund Valuation Datatable
 
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREComprehensiveChartFundValuation '" +TempAgencyName + "','" +TempSaleChnlName+ "','" +TempBranchName+"','" +TempCustomerGroup+ "','" +TempCustomerIDName+ "','"+ TempInsurerName+"'" ;  
-				REFundValuationDataTable= datalib.GetDataTable(connection,sql.ToString (),"REFundValuationData");
+				REFundValuationDataTable= datalib.GetDataTable(connection,sql,"REFundValuationData");
 				ds.Tables.Add(REFundValuationDataTable );
 
 				sql="EXECUTE " +  DBSettings.AppDBName(datalib.DBInUse) + "." +DBSettings.DBObjectOwner + ".spREUniqueFundIDGet ''" ;
-				UniqueFundIDDetailsTable= datalib.GetDataTable(connection,sql.ToString (),"UniqueFundIDData");
+				UniqueFundIDDetailsTable= datalib.GetDataTable(connection,sql,"UniqueFundIDData");
 			
 				DataTable MembIDGrouTable;
 				MembIDGrouTable = new DataTable ("MembGrouMapp");

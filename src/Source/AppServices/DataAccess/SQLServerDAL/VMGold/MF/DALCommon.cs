@@ -201,7 +201,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     tranDateUpTo = DateLibrary.ConvertDateToInternational(System.DateTime.Now);
                 }
 
-                deleteInsert = "EXECUTE " + appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" + newTableName.ToString() + "'";
+                deleteInsert = "EXECUTE " + appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" + newTableName + "'";
 
                 cmd.CommandText = deleteInsert;
                 cmd.ExecuteNonQuery();
