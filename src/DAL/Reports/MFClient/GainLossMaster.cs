@@ -3,33 +3,25 @@ using Bralerio.Shared.Report;
 
 namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 {
-    /// <summary>
-    /// This class implements the Interfaces IProcessReportData,IProcessReportDataEx
-    /// </summary>
-    public class GainLossMI: IProcessReportDataEx, IProcessReportData
+    public class GainLossMaster: IProcessReportDataEx, IProcessReportData
     {
         private DataLib dataLibrary = null;
 
-        /// <summary>
-        /// Constructor for the class.
-        /// </summary>
-        /// <param name="dataLib">
-        /// Contains instance to the data access factory object
-        /// </param>
-        /// <seealso cref="IProcessReportDataEx"/>
-
-        public GainLossMI(DataLib dataLib)
+        public GainLossMaster(DataLib dataLib)
         {
             this.dataLibrary = dataLib;
         }
-
+        /// ***********************************************************************
+        ///  Function      :  ProcessReportDataEx
+        ///  Return Value  :  System.Data.DataSet
+        /// ***********************************************************************
         public System.Data.DataSet ProcessReportDataEx(ProcessParameters processParameters, string methodName)
         {
-            GainLossDataMI gainLossDataMI = null;
+            GainLoss gainLoss = null;
             try
             {
-                gainLossDataMI = new GainLossDataMI(dataLibrary);
-                return gainLossDataMI.ProcessReportDataEx(processParameters, methodName);
+                gainLoss = new GainLoss(dataLibrary);
+                return gainLoss.ProcessReportDataEx(processParameters, methodName);
             }
             catch
             {
@@ -37,13 +29,31 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
             finally
             {
-                gainLossDataMI = null;
+                gainLoss = null;
             }
         }
+        /// ***********************************************************************
+        ///  Function      :  ProcessReportData
+        ///  Return Value  :  System.Data.DataSet
+        /// ***********************************************************************
 
         public System.Data.DataSet ProcessReportData(ProcessParameters processParameters)
         {
-            return null;
+            GainLoss gainLoss = null;
+            try
+            {
+                gainLoss = new GainLoss(dataLibrary);
+                return gainLoss.ProcessReportData(processParameters);
+            }
+            catch
+            {
+                throw;
+            }
+            finally
+            {
+                gainLoss = null;
+            }
         }
+
     }
 }
