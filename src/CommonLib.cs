@@ -50,12 +50,13 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold
             {
                 cmd.CommandText = "CREATE TABLE #" + tableName + " (IDFld " + (isNumber ? "bigint" : "varchar(255)") + ")";
                 cmd.ExecuteNonQuery();
+                cmd.CommandText = "INSERT INTO #" + tableName + " (IDFld) VALUES (@IDFld)";
+                IDbDataParameter id = cmd.CreateParameter();
+                id.ParameterName = "@IDFld";
+                cmd.Parameters.Add(id);
                 foreach (DataRowView row in dataView)
                 {
-                    object id = row[idColumn];
-                    string value = id == DBNull.Value ? "NULL"
-                        : isNumber ? Convert.ToString(id, System.Globalization.CultureInfo.InvariantCulture) : "'" + Convert.ToString(id).Replace("'", "''") + "'";
-                    cmd.CommandText = "INSERT INTO #" + tableName + " (IDFld) VALUES (" + value + ")";
+                    id.Value = row[idColumn];
                     cmd.ExecuteNonQuery();
                 }
             }

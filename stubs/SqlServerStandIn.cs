@@ -5,9 +5,9 @@
 // table answers a plain SELECT from it. The connection string names the database and,
 // optionally, a DataSet XML file (with inline schema) that Open loads:
 //     Database=VMGold;File=vmgold.xml
-// It runs procedure calls, keeps #temp tables per connection (CREATE TABLE, INSERT ... VALUES,
-// spDropTempTable), answers SELECT DB_ID(@name) for its own database, records every command,
-// and lets any other statement change nothing. It is no SQL engine.
+// It runs procedure calls, keeps #temp tables per connection (CREATE TABLE, INSERT ... VALUES
+// of literals or @parameters, spDropTempTable), answers SELECT DB_ID(@name) for its own
+// database, records every command, and lets any other statement change nothing. It is no SQL engine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -237,7 +237,7 @@ namespace SqlServerStandIn
             match = InsertTemp.Match(text);
             if (match.Success)
             {
-                InsertRow(TempTable(connection, match.Groups[1].Value), match.Groups[2].Value, match.Groups[3].Value);
+                InsertRow(TempTable(connection, match.Groups[1].Value), match.Groups[2].Value, match.Groups[3].Value, parameters);
                 affected = 1;
                 return new List<DataTable>();
             }
@@ -323,7 +323,7 @@ namespace SqlServerStandIn
             }
         }
 
-        private static void InsertRow(DataTable table, string columnList, string valueList)
+        private static void InsertRow(DataTable table, string columnList, string valueList, StandInParameterCollection parameters)
         {
             List<string> values = SplitTopLevel(valueList);
             List<string> columns = columnList.Trim().Length > 0
@@ -334,7 +334,7 @@ namespace SqlServerStandIn
             DataRow row = table.NewRow();
             for (int i = 0; i < columns.Count; i++)
             {
-                object value = Literal(values[i]);
+                object value = values[i].Trim().StartsWith("@") ? ((IDataParameter)parameters[values[i].Trim()]).Value : Literal(values[i]);
                 DataColumn column = table.Columns[columns[i]];
                 if (column == null) throw new StandInException("Invalid column name '" + columns[i] + "'.");
                 row[column] = value == DBNull.Value ? value : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);

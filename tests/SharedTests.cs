@@ -27,6 +27,13 @@ namespace VMGold.Tests
             Assert.Equal(new[] { 7, 9 }, StandIn.TempIds(dataLib, "TempCustomers"));
             Assert.Equal(3, result.Tables[0].Rows[0]["FundID"]);
             Assert.Equal(CommandType.StoredProcedure, StandIn.Connection(dataLib).Commands[4].CommandType);
+
+            DataTable codes = new DataTable();
+            codes.Columns.Add("ID", typeof(string));
+            codes.Rows.Add("O'Neil");
+            commonLib.CreateTempTable(dataLib.GetConnection(), "TempAgent", codes.DefaultView, "ID");
+            Assert.Equal("O'Neil", StandIn.Connection(dataLib).TempTables.Tables["TempAgent"].Rows[0]["IDFld"]);
+            Assert.DoesNotContain(StandIn.Connection(dataLib).Commands, c => c.CommandText.Contains("Neil"));
         }
 
         [Fact]
