@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF;
@@ -23,6 +24,11 @@ namespace VMGold.Tests
         private static string NavInsert(DataLib dataLib)
         {
             return StandIn.Calls(dataLib, "INSERT INTO #TempNavUpToData").Last().CommandText;
+        }
+
+        private static Dictionary<string, object> NavParameters(DataLib dataLib)
+        {
+            return StandIn.Calls(dataLib, "INSERT INTO #TempNavUpToData").Last().Parameters;
         }
 
         private static bool HasTemp(DataLib dataLib, string table)
@@ -56,7 +62,8 @@ namespace VMGold.Tests
             Assert.False(HasTemp(dataLib, "TempFund"));
             Assert.True(HasTemp(dataLib, "TempNavUpToData"));
             Assert.Contains("F.MembID  IN ( SELECT IDFld FROM #TempCustomers)", NavInsert(dataLib));
-            Assert.Contains("T.TranDate <= '31-Mar-2024'", NavInsert(dataLib));
+            Assert.Contains("T.TranDate <= @tranDateUpTo", NavInsert(dataLib));
+            Assert.Equal("31-Mar-2024", NavParameters(dataLib)["@tranDateUpTo"]);
         }
 
         [Theory]
@@ -330,9 +337,10 @@ namespace VMGold.Tests
             Assert.Contains("AND  F.MembID  IN ( SELECT IDFld FROM #TempCustomers)", NavInsert(dataLib));
             dal.CreateTempNavUpToTable(conn, "TempNavUpToData", 0, "28-Mar-2024");
             Assert.DoesNotContain("#TempCustomers", NavInsert(dataLib));
-            Assert.Contains("T.TranDate <= '" + DateTime.Now.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture) + "'", NavInsert(dataLib));
+            Assert.Equal(DateTime.Now.ToString("dd-MMM-yyyy", System.Globalization.CultureInfo.InvariantCulture), NavParameters(dataLib)["@tranDateUpTo"]);
             dal.CreateTempNavUpToTable(conn, "TempNavUpToData", 0, "28-Mar-2024", "01-Apr-2023", "31-Mar-2024", StandIn.Ids("LookUpID", 4));
-            Assert.Contains("T.TranDate Between '01-Apr-2023' AND '31-Mar-2024' AND T.FoliID IN ( SELECT IDFld FROM #TempFolio)", NavInsert(dataLib));
+            Assert.Contains("T.TranDate Between @fromDate AND @toDate AND T.FoliID IN ( SELECT IDFld FROM #TempFolio)", NavInsert(dataLib));
+            Assert.Equal(new object[] { "01-Apr-2023", "31-Mar-2024" }, new[] { NavParameters(dataLib)["@fromDate"], NavParameters(dataLib)["@toDate"] });
             Assert.Contains("MAX(NAVDATE) AS NAVDATE FROM VMGold.dbo.UMNAV WHERE NAVDATE <= '28/Mar/2024'", NavInsert(dataLib));
             dal.CreateTempNavUpToTable(conn, "TempNavUpToData", 0, "28-Mar-2024", "31-Mar-2024", ids, "28-Mar-2024");
             Assert.Contains("A.CurrNAVDate As NAVDATE,A.CurrNAV As NAV,C.CurrNAV as PREVNAV FROM VMGold.dbo. UMFundRetu  A", NavInsert(dataLib));

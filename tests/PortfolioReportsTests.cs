@@ -221,7 +221,8 @@ namespace VMGold.Tests
             Assert.Equal(new[] { 21, 22 }, StandIn.TempIds(dataLib, "TempCustomers"));
             Assert.Equal(new[] { 5 }, StandIn.TempIds(dataLib, "TempDistributor"));
             string navInsert = NavInsert(dataLib, "TempNavUpToData");
-            Assert.Contains("T.TranDate <= '1/2/1900'", navInsert);
+            Assert.Contains("T.TranDate <= @tranDateUpTo", navInsert);
+            Assert.Equal("1/2/1900", StandIn.Calls(dataLib, "INSERT INTO #TempNavUpToData").Single().Parameters["@tranDateUpTo"]);
             Assert.Contains("G.GrouID  IN ( SELECT IDFld FROM #TempCustomers)", navInsert);
         }
 
@@ -370,7 +371,7 @@ namespace VMGold.Tests
             // the NAV date is before the latest NAV date: NAVs up to it come from UMNAV
             string navInsert = NavInsert(dataLib, "TempNavUpToData");
             Assert.Contains("FROM VMGold.dbo. UMNAV  A", navInsert);
-            Assert.Contains("T.TranDate <= '30-Jun-2024'", navInsert);
+            Assert.Equal("30-Jun-2024", StandIn.Calls(dataLib, "INSERT INTO #TempNavUpToData").Single().Parameters["@tranDateUpTo"]);
 
             Assert.Equal(new[] { "GoalwisePortfolioData" }, StandIn.Names(master.ProcessReportDataEx(pp, "GetGoalwisePortfolio")));
         }

@@ -93,8 +93,12 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 foreach (DataRow dr in dvData.ToTable().Rows)
                 {
-                    sql = "INSERT INTO #" + newTableName + "(FoliID,FundID,RedeemAmount) VALUES (" + dr["FoliID"].ToString() + "," + dr["FundID"].ToString() + "," + dr["RedeemAmount"].ToString() + ")";
+                    sql = "INSERT INTO #" + newTableName + "(FoliID,FundID,RedeemAmount) VALUES (@FoliID,@FundID,@RedeemAmount)";
                     cmd.CommandText = sql;
+                    cmd.Parameters.Clear();
+                    DALCommonMI.AddParameter(cmd, "@FoliID", dr["FoliID"]);
+                    DALCommonMI.AddParameter(cmd, "@FundID", dr["FundID"]);
+                    DALCommonMI.AddParameter(cmd, "@RedeemAmount", dr["RedeemAmount"]);
 
                     rowsAffected = cmd.ExecuteNonQuery();
                 }
@@ -209,10 +213,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     tranDateUpTo = Bralerio.Shared.DateLibrary.ConvertDateToInternational(System.DateTime.Now);
                 }
 
-                tranDateUpTo = tranDateUpTo.Replace("'", "''");
-                fromDate = fromDate.Replace("'", "''");
-                toDate = toDate.Replace("'", "''");
-
                 sql = "EXECUTE " + this.appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" +
                     newTableName + "'";
 
@@ -251,11 +251,14 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (fromDate.Trim().Length == 0 && toDate.Trim().Length == 0)
                 {
-                    sqlData += " WHERE T.TranDate <= '" + tranDateUpTo + "'";
+                    sqlData += " WHERE T.TranDate <= @tranDateUpTo";
+                    DALCommonMI.AddParameter(cmd, "@tranDateUpTo", tranDateUpTo);
                 }
                 else
                 {
-                    sqlData += " WHERE T.TranDate Between '" + fromDate + "' AND '" + toDate + "'";
+                    sqlData += " WHERE T.TranDate Between @fromDate AND @toDate";
+                    DALCommonMI.AddParameter(cmd, "@fromDate", fromDate);
+                    DALCommonMI.AddParameter(cmd, "@toDate", toDate);
                 }
 
                 if (customerView != null && customerView.Count > 0)
@@ -373,10 +376,6 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
                     tranDateUpTo = Bralerio.Shared.DateLibrary.ConvertDateToInternational(System.DateTime.Now);
                 }
 
-                tranDateUpTo = tranDateUpTo.Replace("'", "''");
-                fromDate = fromDate.Replace("'", "''");
-                toDate = toDate.Replace("'", "''");
-
                 sql = "EXECUTE " + this.appDBName + "." + DBSettings.DBObjectOwner + ".spDropTempTable '#" +
                     newTableName + "'";
 
@@ -415,11 +414,14 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
 
                 if (fromDate.Trim().Length == 0 && toDate.Trim().Length == 0)
                 {
-                    sqlData += " WHERE T.TranDate <= '" + tranDateUpTo + "'";
+                    sqlData += " WHERE T.TranDate <= @tranDateUpTo";
+                    DALCommonMI.AddParameter(cmd, "@tranDateUpTo", tranDateUpTo);
                 }
                 else
                 {
-                    sqlData += " WHERE T.TranDate Between '" + fromDate + "' AND '" + toDate + "'";
+                    sqlData += " WHERE T.TranDate Between @fromDate AND @toDate";
+                    DALCommonMI.AddParameter(cmd, "@fromDate", fromDate);
+                    DALCommonMI.AddParameter(cmd, "@toDate", toDate);
                 }
 
                 if (customerView != null && customerView.Count > 0)

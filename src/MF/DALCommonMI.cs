@@ -287,7 +287,7 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold.MF
             }
         }
 
-        private static void AddParameter(IDbCommand cmd, string name, string value)
+        internal static void AddParameter(IDbCommand cmd, string name, object value)
         {
             IDbDataParameter parameter = cmd.CreateParameter();
             parameter.ParameterName = name;
