@@ -245,9 +245,7 @@ namespace SqlServerStandIn
             match = DbId.Match(text);
             if (match.Success)
             {
-                string name = match.Groups[1].Value.StartsWith("@")
-                    ? Convert.ToString(((IDataParameter)parameters[match.Groups[1].Value]).Value)
-                    : Literal(match.Groups[1].Value) as string;
+                string name = Convert.ToString(Value(match.Groups[1].Value, parameters));
                 DataTable result = new DataTable();
                 result.Columns.Add("", typeof(short));
                 result.Rows.Add(string.Equals(name, connection.Database, StringComparison.OrdinalIgnoreCase) ? (object)(short)5 : DBNull.Value);
@@ -334,7 +332,7 @@ namespace SqlServerStandIn
             DataRow row = table.NewRow();
             for (int i = 0; i < columns.Count; i++)
             {
-                object value = values[i].Trim().StartsWith("@") ? ((IDataParameter)parameters[values[i].Trim()]).Value : Literal(values[i]);
+                object value = Value(values[i], parameters);
                 DataColumn column = table.Columns[columns[i]];
                 if (column == null) throw new StandInException("Invalid column name '" + columns[i] + "'.");
                 row[column] = value == DBNull.Value ? value : Convert.ChangeType(value, column.DataType, CultureInfo.InvariantCulture);
@@ -357,6 +355,12 @@ namespace SqlServerStandIn
             if (columnList.Trim() == "*") return view.ToTable();
             string[] columns = SplitTopLevel(columnList).Select(c => LastSegment(c.Trim())).ToArray();
             return view.ToTable(false, columns);
+        }
+
+        /// <summary>A value the SQL text gives: an @parameter's value or a literal.</summary>
+        private static object Value(string text, StandInParameterCollection parameters)
+        {
+            return text.Trim().StartsWith("@") ? ((IDataParameter)parameters[text.Trim()]).Value : Literal(text);
         }
 
         /// <summary>A SQL literal: NULL, 'text' or a number.</summary>
