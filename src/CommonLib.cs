@@ -51,12 +51,10 @@ namespace Bralerio.AppServices.DataAccess.SQLServerDAL.VMGold
                 cmd.CommandText = "CREATE TABLE #" + tableName + " (IDFld " + (isNumber ? "bigint" : "varchar(255)") + ")";
                 cmd.ExecuteNonQuery();
                 cmd.CommandText = "INSERT INTO #" + tableName + " (IDFld) VALUES (@IDFld)";
-                IDbDataParameter id = cmd.CreateParameter();
-                id.ParameterName = "@IDFld";
-                cmd.Parameters.Add(id);
                 foreach (DataRowView row in dataView)
                 {
-                    id.Value = row[idColumn];
+                    cmd.Parameters.Clear();
+                    MF.DALCommonMI.AddParameter(cmd, "@IDFld", row[idColumn]);
                     cmd.ExecuteNonQuery();
                 }
             }
